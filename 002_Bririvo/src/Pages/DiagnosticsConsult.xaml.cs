@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Brimevex.Mobile.Data;
+using Bririvo.Controls;
+using Bririvo.Pages.Base;
+using Bririvo.WebApi.Shared.Data.Model;
+using Xamarin.Forms;
+
+namespace Bririvo.Pages
+{
+	/// <summary>
+	/// Diagnostics that can be booked, with a consultation button in the footer.
+	/// </summary>
+	public class DiagnosticsConsult : DiagnosticsBase
+	{
+        public DiagnosticsConsult()
+            : base(true)
+		{
+            Title = "Запись на диагностику";
+            // Unlike the doctor booking screen, this button is built with true and is not
+            // refreshed when the page appears.
+            Footer.Content = new ConsultationButton(true);
+		}
+
+        #region Implementation
+
+        protected override async Task<DataContainer<List<Diagnostic>>> GetDataAsync(bool refresh, DataQuery<List<Diagnostic>>.CacheRefreshedDelegate onCacheRefreshed)
+        {
+            return await Bririvo.Data.Repository.Diagnostics.GetListConsult(
+                width: 100,
+                height: 100,
+                exactSize: true,
+                refresh: refresh,
+                downloadStarted: () => DownloadStarted(),
+                downloadEnded: () => DownloadEnded(),
+                onCacheRefreshed: onCacheRefreshed);
+        }
+
+        #endregion
+    }
+}

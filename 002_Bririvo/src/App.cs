@@ -159,12 +159,12 @@ namespace Bririvo
                 }
             };
 
-            MainPage = new Pages.Home(groups, menuHeader, menuItemType: MenuItemType.Patient);
+            MainPage = new Pages.Home(groups, menuHeader, selectItemType: MenuItemType.Patient);
         }
 
         private async Task AppInit(Guid appId)
         {
-            var settings = await Repository.ThemeApp.GetAppSettings(appId);
+            var settings = await Repository.ThemeApp.GetAppSettings(appId, false);
             // A missing AppName is treated as a failed load, because the first menu group is
             // titled with it.
             if (settings.Data == null || settings.Data.AppName == null)
@@ -212,7 +212,7 @@ namespace Bririvo
                         menuItemGroup.Add(new MenuItem(MenuItemType.Departments)
                         {
                             Text = section.Name,
-                            GetPage = () => new Pages.EmployeesByDepartmentSection(section.Id, showDepartmentName: true)
+                            GetPage = () => new Pages.EmployeesByDepartmentSection(section.Id, false, false, true)
                         });
                     }
                 }
@@ -300,7 +300,7 @@ namespace Bririvo
                 }
             }
 
-            MainPage = new Pages.Home(groups, menuHeader, menuItemType: MenuItemType.AboutThemeApp);
+            MainPage = new Pages.Home(groups, menuHeader, selectItemType: MenuItemType.AboutThemeApp);
         }
 
         private MenuItemGroup GetOnlineServicesMenuItemGroup(string groupTitle)

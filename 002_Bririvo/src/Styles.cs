@@ -515,6 +515,14 @@ namespace Bririvo
         public static int Padding => 20;
         public static int Spacing => 20;
         /// <summary>
+        /// Sizes in rem, converted to units by GetRemSize.
+        /// </summary>
+        public static class Sizes
+        {
+            public const double MenuGroupHeaderPaddingX = 2;
+            public const double MenuGroupHeaderPaddingY = 0.5;
+        }
+        /// <summary>
         /// Throws KeyNotFoundException if Init has not run or the key was never added, and
         /// InvalidCastException if the resource is not a Style.
         /// </summary>

@@ -48,7 +48,7 @@ namespace Bririvo.Controls
 				// Cart items are matched on both Id and Type, because a doctor and a diagnostic
 				// may share an Id.
 				_isInCart = _cartItems.Any(o => (o.Id == _employee.Id) && (o.Type == "Employee"));
-				_employeeSchedules = await GetListByEmployee(_employee.Id);
+				_employeeSchedules = await GetListByEmployee(_employee.Id, false);
 				// With no slots and no consultation option, the view stays empty and no button is
 				// built.
 				if (!_employee.IsConsult && !_employeeSchedules.Data.Any()) return;
@@ -62,7 +62,7 @@ namespace Bririvo.Controls
 			else if (_diagnostic != null)
 			{
 				_isInCart = _cartItems.Any(o => (o.Id == _diagnostic.Id) && (o.Type == "Diagnostic"));
-				_diagnosticSchedules = await GetListByDiagnostic(_diagnostic.Id);
+				_diagnosticSchedules = await GetListByDiagnostic(_diagnostic.Id, false);
 				if (!_diagnostic.IsConsult && !_diagnosticSchedules.Data.Any()) return;
 				if ((_diagnosticSchedules != null) && (_diagnosticSchedules.Data != null) && _diagnosticSchedules.Data.Any())
 				{

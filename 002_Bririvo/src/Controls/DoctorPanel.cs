@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Bririvo.WebApi.Shared.Data.Model;
 using static Bririvo.Data.Repository.Employees;
+using Image = Xamarin.Forms.Image;
 
 namespace Bririvo.Controls
 {
@@ -124,7 +125,7 @@ namespace Bririvo.Controls
 		private async Task LoadDataAsync()
 		{
 			// The photo is requested at 60x60, the expanded size.
-			_employee = await GetBasicDataByUid(_employeeUid, 60, 60);
+			_employee = await GetBasicDataByUid(_employeeUid, 60, 60, false, false);
 			if (_employee == null) return;
 			_image.Source = Data.Repository.GetUri(_employee.Data.ImageUrl);
 			_nameLabel.Text = _employee.Data.FullName;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Bririvo.Data;
-using Bririvo.Data.Extensions;
 using Bririvo.WebApi.Shared.Data.Model;
 using Xamarin.Forms;
 
@@ -73,7 +72,7 @@ namespace Bririvo.Controls
 			var layout = new StackLayout();
 
 			if (ExamPrices == null)
-				ExamPrices = (await Repository.Prices.GetListEmployeeExam()).Data;
+				ExamPrices = (await Repository.Prices.GetListEmployeeExam(false)).Data;
 
 			// Only the minimum of each price is shown; the maxima are kept as properties but are
 			// not displayed.

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Brimevex.Mobile.Data;
-using Brimevex.Mobile.Forms.Utils;
 using Brimevex.Mobile.Net;
 using Bririvo.Acquiring.Shared.Data.Model;
 using Bririvo.Security;
@@ -21,6 +20,7 @@ namespace Bririvo.Data
     /// </summary>
     public static class Repository
     {
+        public static string ApiUrl { get; set; } = "https://api.clinic.example";
 
         /// <summary>
         /// Public, so every address in this class shares one base. The relative url carries both
@@ -28,7 +28,7 @@ namespace Bririvo.Data
         /// </summary>
         public static Uri GetUri(string url)
         {
-            return new Uri(new Uri("https://api.clinic.example"), url);
+            return new Uri(new Uri(ApiUrl), url);
         }
 
         /// <summary>
@@ -120,10 +120,9 @@ namespace Bririvo.Data
         {
 
             /// <summary>
-            /// This address is absolute and is not built through GetUri. Moving the service host
-            /// means changing this string as well as the base in GetUri.
+            /// This address is absolute and is built on the same base as GetUri.
             /// </summary>
-            public const string COMPLETE_ORDER_URL = @"https://api.clinic.example/Acquiring/AutoCompleteOrder";
+            public static string COMPLETE_ORDER_URL => ApiUrl + "/Acquiring/AutoCompleteOrder";
 
             /// <summary>
             /// The form always enables pre-authorisation, requests the DESKTOP page view and allows
@@ -637,14 +636,14 @@ namespace Bririvo.Data
             /// Example URL:
             /// "/Diseases/GetDetails?diseaseId=7&amp;width=320&amp;height=240&amp;exactSize=False".
             /// </summary>
-            public static async Task<DataContainer<Disease>> GetDetails(int diaseaseId, int width, int height, bool exactSize, bool refreshData,
+            public static async Task<DataContainer<Disease>> GetDetails(int diseaseId, int width, int height, bool exactSize, bool refreshData,
                 Action onDownloadStarted = null,
                 Action onDownloadEnded = null,
                 DataQuery<Disease>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
                 var result =
                     await GetFromBestSourceAsync<Disease>(
-                        "/Diseases/GetDetails?diseaseId=" + diaseaseId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
+                        "/Diseases/GetDetails?diseaseId=" + diseaseId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
                         CacheExpirationAction.ClearDataObject,

@@ -8,6 +8,6 @@ namespace Bririvo.Pages
         /// <summary>
         /// The theme's about title is passed twice, both as the page title and as the heading.
         /// </summary>
-        public AboutThemeApp(ThemeAppModel.Settings settings) : base(settings.AboutArticleId, settings.AboutTitle, settings.AboutTitle, null, true, false) { }
+        public AboutThemeApp(Bririvo.WebApi.Shared.Data.ThemeAppModel.Settings settings) : base(settings.AboutArticleId, settings.AboutTitle, settings.AboutTitle, null, true, false) { }
     }
 }

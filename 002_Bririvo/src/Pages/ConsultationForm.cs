@@ -1,7 +1,7 @@
 using System.Linq;
 using Brimevex.Global;
 using Xamarin.Forms;
-using Styles = Bririvo.Controls.Styles;
+using Styles = Bririvo.Styles;
 
 namespace Bririvo.Pages
 {

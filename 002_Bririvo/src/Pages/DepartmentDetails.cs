@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Bririvo.Controls;
-using Bririvo.Data.Repository;
 using Bririvo.Pages.Base;
 using Bririvo.WebApi.Shared.Data.Model;
 using Xamarin.Forms;
@@ -17,7 +16,7 @@ namespace Bririvo.Pages
 	public class DepartmentDetails : ItemDetailsBase<Department>
 	{
 		public DepartmentDetails(int departmentId)
-			: base(LayoutStyle.Cover, (int width, int height, bool exactSize, bool refresh, Brimevex.Mobile.Data.DataQuery<Department>.CacheRefreshedDelegate onCacheRefreshed) => Departments.GetDetails(departmentId, width, height, exactSize, refresh, onCacheRefreshed: onCacheRefreshed), true) { }
+			: base(LayoutStyle.Cover, (int width, int height, bool exactSize, bool refresh, Brimevex.Mobile.Data.DataQuery<Department>.CacheRefreshedDelegate onCacheRefreshed) => Bririvo.Data.Repository.Departments.GetDetails(departmentId, width, height, exactSize, refresh, onCacheRefreshed: onCacheRefreshed), true) { }
 
 		protected override async Task<View> GetFooterAsync() {
 			// With no phones the method returns null, so no footer is shown. Phones is read
@@ -65,7 +64,7 @@ namespace Bririvo.Pages
 			if(department.ImageCount > 0)
 				menuList.Items.Add(new MenuList.MenuItem {
 					Text = "Фотогалерея",
-					GetPage = () => new ImageGallery(async (width, height, exactSize, refresh) => await Departments.GetImages(department.Id, width, height, exactSize, refresh))
+					GetPage = () => new ImageGallery(async (width, height, exactSize, refresh) => await Bririvo.Data.Repository.Departments.GetImages(department.Id, width, height, exactSize, refresh))
 				});
 			if(department.SectionCount > 0)
 				menuList.Items.Add(new MenuList.MenuItem{

@@ -20,7 +20,7 @@ namespace Bririvo.Pages
             : base(LayoutStyle.Simple, (width, height, exactSize, refresh, onCacheRefreshed) => 
                 Bririvo.Data.Repository.Departments.GetSectionDetails(
                     sectionId: sectionId,
-                    refresh: refresh,
+                    refreshData: refresh,
                     onCacheRefreshed: onCacheRefreshed), true)
 		{
 		}

@@ -28,9 +28,9 @@ namespace Bririvo.Pages
         {
             var list = await Bririvo.Data.Repository.Departments.GetSections(
                 departmentId: _departmentId,
-                refresh: refresh,
-                downloadStarted: () => DownloadStarted(),
-                downloadEnded: () => DownloadEnded(),
+                refreshData: refresh,
+                onDownloadStarted: () => DownloadStarted(),
+                onDownloadEnded: () => DownloadEnded(),
                 onCacheRefreshed: onCacheRefreshed);
 
             return list;

@@ -32,9 +32,9 @@ namespace Bririvo.Pages
         protected override async Task<DataContainer<List<DepartmentSection>>> GetDataAsync(bool refresh, DataQuery<List<DepartmentSection>>.CacheRefreshedDelegate onCacheRefreshed)
         {
             return await Bririvo.Data.Repository.Departments.GetSectionsPoly(
-                refresh: refresh,
-                downloadStarted: () => DownloadStarted(),
-                downloadEnded: () => DownloadEnded(),
+                refreshData: refresh,
+                onDownloadStarted: () => DownloadStarted(),
+                onDownloadEnded: () => DownloadEnded(),
                 onCacheRefreshed: onCacheRefreshed);
         }
 

@@ -7,7 +7,6 @@ using Brimevex.Global;
 using Brimevex.Mobile.Data;
 using Bririvo.Controls;
 using Bririvo.Data.Converters;
-using Bririvo.Data.Repository;
 using Bririvo.Pages.Base;
 using Bririvo.WebApi.Shared.Data.Model;
 using Xamarin.Forms;
@@ -39,9 +38,9 @@ namespace Bririvo.Pages
                 width: 200,
                 height: 200,
                 exactSize: true,
-                refresh: refresh,
-                downloadStarted: () => DownloadStarted(),
-                downloadEnded: () => DownloadEnded(),
+                refreshData: refresh,
+                onDownloadStarted: () => DownloadStarted(),
+                onDownloadEnded: () => DownloadEnded(),
                 onCacheRefreshed: onCacheRefreshed);
 
             // Parents are collected before filtering the items, because GetGroupTitle looks them

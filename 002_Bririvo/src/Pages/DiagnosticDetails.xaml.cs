@@ -24,7 +24,7 @@ namespace Bririvo.Pages
                     width: width,
                     height: height,
                     exactSize: exactSize,
-                    refresh: refresh,
+                    refreshData: refresh,
                     onCacheRefreshed: onCacheRefreshed), true)
 		{
 		}
@@ -72,7 +72,7 @@ namespace Bririvo.Pages
                         width: width,
                         height: height,
                         exactSize: exactSize,
-                        refresh: refresh)),
+                        refreshData: refresh)),
                 });
             }
 

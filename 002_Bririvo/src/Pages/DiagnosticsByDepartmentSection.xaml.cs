@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Brimevex.Mobile.Data;
 using Bririvo.Controls;
-using Bririvo.Data.Repository;
 using Bririvo.Pages.Base;
 using Bririvo.WebApi.Shared.Data.Model;
 using Xamarin.Forms;
@@ -35,9 +34,9 @@ namespace Bririvo.Pages
                 width: 100,
                 height: 100,
                 exactSize: true,
-                refresh: refresh,
-                downloadStarted: () => DownloadStarted(),
-                downloadEnded: () => DownloadEnded(),
+                refreshData: refresh,
+                onDownloadStarted: () => DownloadStarted(),
+                onDownloadEnded: () => DownloadEnded(),
                 onCacheRefreshed: onCacheRefreshed);
         }
 

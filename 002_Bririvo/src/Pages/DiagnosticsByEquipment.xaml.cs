@@ -33,9 +33,9 @@ namespace Bririvo.Pages
                 width: 100,
                 height: 100,
                 exactSize: true,
-                refresh: refresh,
-                downloadStarted: () => DownloadStarted(),
-                downloadEnded: () => DownloadEnded(),
+                refreshData: refresh,
+                onDownloadStarted: () => DownloadStarted(),
+                onDownloadEnded: () => DownloadEnded(),
                 onCacheRefreshed: onCacheRefreshed);
         }
 

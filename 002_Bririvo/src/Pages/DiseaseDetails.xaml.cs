@@ -18,7 +18,7 @@ namespace Bririvo.Pages
                     width: width,
                     height: height,
                     exactSize: exactSize,
-                    refresh: refresh,
+                    refreshData: refresh,
                     onCacheRefreshed: onCacheRefreshed), true)
 		{
 		}
@@ -60,7 +60,7 @@ namespace Bririvo.Pages
                         width: width,
                         height: height,
                         exactSize: exactSize,
-                        refresh: refresh)),
+                        refreshData: refresh)),
                 });
             }
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Brimevex.Mobile.Data;
 
 using Bririvo.Data;
-using Bririvo.Data.Db;
 using Bririvo.Pages.Base;
 using Bririvo.WebApi.Shared.Data.Model;
 

@@ -6,7 +6,6 @@ using Brimevex.Global;
 using Brimevex.Mobile.Data;
 
 using Bririvo.Data;
-using Bririvo.Data.Db;
 using Bririvo.Pages.Base;
 using Bririvo.WebApi.Shared.Data.Model;
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Bririvo.Pages.Base;
 using Bririvo.WebApi.Shared.Data.Model;
+using Image = Xamarin.Forms.Image;
 
 namespace Bririvo.Pages
 {
@@ -301,7 +302,7 @@ namespace Bririvo.Pages
 			{
 				// This binding is set before the child views exist, so the handler must not run
 				// before _wrapperView and _textLabel are created.
-				SetBinding(IsSelectedProperty, "IsSelected");
+				this.SetBinding(IsSelectedProperty, "IsSelected");
 
 				_iconImage = new Image
 				{

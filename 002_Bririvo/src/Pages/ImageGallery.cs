@@ -68,7 +68,7 @@ namespace Bririvo.Pages
 				}
 			}
 
-			Content = new HtmlView(html: html);
+			Content = new HtmlView(null, null, html, null, false);
 		}
 	}
 

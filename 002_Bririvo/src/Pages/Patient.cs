@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Bririvo.Controls;
-using Bririvo.Data.Repository;
 using Bririvo.Pages.Base;
 using Bririvo.Security;
 using Bririvo.WebApi.Shared.Data.Model;

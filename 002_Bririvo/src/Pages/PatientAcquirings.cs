@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
 using Brimevex.Mobile.Data;
-using Bririvo.Data.Repository;
 using Bririvo.Pages.Base;
 using Bririvo.WebApi.Shared.Data.Model;
 using Xamarin.Forms;
+using Image = Xamarin.Forms.Image;
 
 namespace Bririvo.Pages
 {

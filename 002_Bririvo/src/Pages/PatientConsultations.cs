@@ -26,8 +26,8 @@ namespace Bririvo.Pages
 
             public ListCell()
             {
-                _specializationLabel = new Label { Style = Styles.GetStyle(Styles.Name.LabelListItemTitle) }.SetBinding(Label.TextProperty, new Binding("Specialization"));
-                _dateLabel = new Label { Style = Styles.GetStyle(Styles.Name.LabelMicroGray) }.SetBinding(Label.TextProperty, new Binding("Date", converter: new DateConverter()));
+                _specializationLabel = new Label { Style = Styles.GetStyle(Styles.Name.LabelListItemTitle) }; _specializationLabel.SetBinding(Label.TextProperty, new Binding("Specialization"));
+                _dateLabel = new Label { Style = Styles.GetStyle(Styles.Name.LabelMicroGray) }; _dateLabel.SetBinding(Label.TextProperty, new Binding("Date", converter: new DateConverter()));
 
                 View = new StackLayout
                 {
@@ -77,7 +77,7 @@ namespace Bririvo.Pages
         /// </summary>
         protected override async Task<DataContainer<List<PatientConsultation>>> GetDataAsync(bool refresh, DataQuery<List<PatientConsultation>>.CacheRefreshedDelegate onCacheRefreshed)
         {
-            return await Data.Repository.Patient.GetConsultations(
+            return await Bririvo.Data.Repository.Patient.GetConsultations(
                 refresh,
                 async () => DownloadStarted(),
                 async () => DownloadEnded(),

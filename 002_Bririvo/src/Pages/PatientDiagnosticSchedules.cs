@@ -35,16 +35,16 @@ namespace Bririvo.Pages
             {
                 _page = page;
 
-                _nameLabel = new Label { Style = Styles.GetStyle(Styles.Name.LabelListItemTitle) }.SetBinding(Label.TextProperty, new Binding("Name"));
+                _nameLabel = new Label { Style = Styles.GetStyle(Styles.Name.LabelListItemTitle) }; _nameLabel.SetBinding(Label.TextProperty, new Binding("Name"));
                 // The converter's string goes into FormattedText, so the date and time show on two
                 // lines in the fixed 110-unit column.
-                _dateLabel = new Label { FontAttributes = FontAttributes.Bold, TextColor = Styles.Colors.PrimaryAccent, HorizontalOptions = LayoutOptions.End }.SetBinding(Label.FormattedTextProperty, new Binding("Date", converter: new DateConverter()));
+                _dateLabel = new Label { FontAttributes = FontAttributes.Bold, TextColor = Styles.Colors.PrimaryAccent, HorizontalOptions = LayoutOptions.End }; _dateLabel.SetBinding(Label.FormattedTextProperty, new Binding("Date", converter: new DateConverter()));
                 _removeButton = new ImageButton
                 {
                     Source = ImageSource.FromFile("Icon_Remove.png"),
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Start
-                }.SetBinding(ImageButton.CommandParameterProperty, new Binding("."));
+                }; _removeButton.SetBinding(ImageButton.CommandParameterProperty, new Binding("."));
 
                 // The cast assumes the parameter is still the bound schedule; the null-conditional
                 // call does nothing when no handler is attached.
@@ -115,7 +115,7 @@ namespace Bririvo.Pages
                 {
                     if (!App.User.IsDemoMode)
                     {
-                        var result = await Data.Repository.Patient.RemoveSchedule(schedule.Id);
+                        var result = await Bririvo.Data.Repository.Patient.RemoveSchedule(schedule.Id);
                         if (!result.IsSuccess)
                         {
                             await DisplayAlert("Не удалось отменить визит", "Возникла неизвестная ошибка. Пожалуйста, попробуйте снова. Если проблема повторится, пожалуйста, позвоните в колл-центр.", "Хорошо");
@@ -132,7 +132,7 @@ namespace Bririvo.Pages
 
         protected override async Task<DataContainer<List<PatientDiagnosticSchedule>>> GetDataAsync(bool refresh, DataQuery<List<PatientDiagnosticSchedule>>.CacheRefreshedDelegate onCacheRefreshed)
         {
-            return await Data.Repository.Patient.GetDiagnosticSchedules(
+            return await Bririvo.Data.Repository.Patient.GetDiagnosticSchedules(
                 refresh,
                 async () => DownloadStarted(),
                 async () => DownloadEnded(),

@@ -35,15 +35,15 @@ namespace Bririvo.Pages
             {
                 _page = page;
 
-                _nameLabel = new Label { Style = Styles.GetStyle(Styles.Name.LabelListItemTitle) }.SetBinding(Label.TextProperty, new Binding("FullName"));
-                _positionLabel = new Label().SetBinding(Label.TextProperty, new Binding("Position"));
-                _dateLabel = new Label { FontAttributes = FontAttributes.Bold, TextColor = Styles.Colors.PrimaryAccent, HorizontalOptions = LayoutOptions.End }.SetBinding(Label.FormattedTextProperty, new Binding("Date", converter: new DateConverter()));
+                _nameLabel = new Label { Style = Styles.GetStyle(Styles.Name.LabelListItemTitle) }; _nameLabel.SetBinding(Label.TextProperty, new Binding("FullName"));
+                _positionLabel = new Label(); _positionLabel.SetBinding(Label.TextProperty, new Binding("Position"));
+                _dateLabel = new Label { FontAttributes = FontAttributes.Bold, TextColor = Styles.Colors.PrimaryAccent, HorizontalOptions = LayoutOptions.End }; _dateLabel.SetBinding(Label.FormattedTextProperty, new Binding("Date", converter: new DateConverter()));
                 _removeButton = new ImageButton
                 {
                     Source = ImageSource.FromFile("Icon_Remove.png"),
                     HorizontalOptions = LayoutOptions.End,
                     VerticalOptions = LayoutOptions.Start
-                }.SetBinding(ImageButton.CommandParameterProperty, new Binding("."));
+                }; _removeButton.SetBinding(ImageButton.CommandParameterProperty, new Binding("."));
 
                 // The cast requires the bound item to be a PatientEmployeeSchedule; nothing
                 // happens when no handler is subscribed.
@@ -117,7 +117,7 @@ namespace Bririvo.Pages
                 {
                     if (!App.User.IsDemoMode)
                     {
-                        var result = await Data.Repository.Patient.RemoveSchedule(schedule.Id);
+                        var result = await Bririvo.Data.Repository.Patient.RemoveSchedule(schedule.Id);
                         if (!result.IsSuccess)
                         {
                             await DisplayAlert("Не удалось отменить визит", "Возникла неизвестная ошибка. Пожалуйста, попробуйте снова. Если проблема повторится, пожалуйста, позвоните в колл-центр.", "Хорошо");
@@ -133,7 +133,7 @@ namespace Bririvo.Pages
 
         protected override async Task<DataContainer<List<PatientEmployeeSchedule>>> GetDataAsync(bool refresh, DataQuery<List<PatientEmployeeSchedule>>.CacheRefreshedDelegate onCacheRefreshed)
         {
-            return await Data.Repository.Patient.GetEmployeeSchedules(
+            return await Bririvo.Data.Repository.Patient.GetEmployeeSchedules(
                 refresh,
                 async () => DownloadStarted(),
                 async () => DownloadEnded(),

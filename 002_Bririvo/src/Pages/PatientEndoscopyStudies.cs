@@ -26,7 +26,7 @@ namespace Bririvo.Pages
 
         protected override async Task<DataContainer<List<PatientEndoscopyStudy>>> GetDataAsync(bool refresh, DataQuery<List<PatientEndoscopyStudy>>.CacheRefreshedDelegate onCacheRefreshed)
         {
-            return await Data.Repository.Patient.GetEndoscopyStudies(
+            return await Bririvo.Data.Repository.Patient.GetEndoscopyStudies(
                 refresh,
                 async () => DownloadStarted(),
                 async () => DownloadEnded(),

@@ -26,7 +26,7 @@ namespace Bririvo.Pages
 
         protected override async Task<DataContainer<List<PatientFuncStudy>>> GetDataAsync(bool refresh, DataQuery<List<PatientFuncStudy>>.CacheRefreshedDelegate onCacheRefreshed)
         {
-            return await Data.Repository.Patient.GetFuncStudies(
+            return await Bririvo.Data.Repository.Patient.GetFuncStudies(
                 refresh,
                 async () => DownloadStarted(),
                 async () => DownloadEnded(),

@@ -23,7 +23,7 @@ namespace Bririvo.Pages
 
 		protected override async System.Threading.Tasks.Task<DataContainer<List<PatientHistologyStudy>>> GetDataAsync(bool refresh, DataQuery<List<PatientHistologyStudy>>.CacheRefreshedDelegate onCacheRefreshed)
 		{
-			return await Data.Repository.Patient.GetHistologyStudies(refresh, async () => DownloadStarted(), async () => DownloadEnded(), onCacheRefreshed);
+			return await Bririvo.Data.Repository.Patient.GetHistologyStudies(refresh, async () => DownloadStarted(), async () => DownloadEnded(), onCacheRefreshed);
 		}
 
 		protected override DataTemplate GetItemTemplate()

@@ -5,6 +5,7 @@ using Bririvo.Controls;
 using Bririvo.Pages.Base;
 using Bririvo.WebApi.Shared.Data.Model;
 using Xamarin.Forms;
+using Image = Xamarin.Forms.Image;
 
 namespace Bririvo.Pages
 {

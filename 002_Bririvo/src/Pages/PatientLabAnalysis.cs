@@ -26,7 +26,7 @@ namespace Bririvo.Pages
 
 		protected override async System.Threading.Tasks.Task<DataContainer<List<PatientLabAnalyse>>> GetDataAsync(bool refresh, DataQuery<List<PatientLabAnalyse>>.CacheRefreshedDelegate onCacheRefreshed)
 		{
-			return await Data.Repository.Patient.GetLabAnalysis(refresh, async () => DownloadStarted(), async () => DownloadEnded(), onCacheRefreshed);
+			return await Bririvo.Data.Repository.Patient.GetLabAnalysis(refresh, async () => DownloadStarted(), async () => DownloadEnded(), onCacheRefreshed);
 		}
 
 		protected override DataTemplate GetItemTemplate()

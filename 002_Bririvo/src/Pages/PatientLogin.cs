@@ -4,7 +4,6 @@ using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Bririvo.Controls;
-using Bririvo.Data.Repository;
 using Bririvo.Security;
 using Bririvo.WebApi.Shared.Data.Model;
 using Xamarin.Forms;
@@ -663,7 +662,7 @@ namespace Bririvo.Pages
                 await AuthenticationService.LoginWithPasswordAsync(
                     $"{_cardNumEntry.Text}-{_cardSuffixEntry.Text}",
                     _passwordEntry.Text,
-                    onSuccessDelegate: () => // Если удается войти по паролю.
+                    onSuccess: () => // Если удается войти по паролю.
                     {
                         _loading.IsVisible = false;
 
@@ -673,7 +672,7 @@ namespace Bririvo.Pages
 
                         SuccessLogin(); // Переходим в ЛК.
                     },
-                    onErrorDelegate: (errorCode, errorMessage) => // Если не удается войти по паролю.
+                    onError: (errorCode, errorMessage) => // Если не удается войти по паролю.
                     {
                         _loading.IsVisible = false;
 
@@ -714,14 +713,14 @@ namespace Bririvo.Pages
                 await AuthenticationService.LoginVerifyPhoneAsync(
                     _sessionId.Value,
                     smsCode,
-                    onSuccessDelegate: () => // Если код успешно проверен.
+                    onSuccess: () => // Если код успешно проверен.
                     {
                         _loading.IsVisible = false;
 
                         // Переходим к созданию пароля.
                         CreatePasswordStep();
                     },
-                    onErrorDelegate: (errorCode, errorMessage) => // Если не удается проверить код.
+                    onError: (errorCode, errorMessage) => // Если не удается проверить код.
                     {
                         _loading.IsVisible = false;
 
@@ -926,8 +925,8 @@ namespace Bririvo.Pages
         {
             // Пытаемся авторизоваться по биометрии и в случае успеха переходим в ЛК.
             await AuthenticationService.LoginWithBiometryAsync(
-                onSuccessDelegate: () => { SuccessLogin(); },
-                onErrorDelegate: (errorMessage) =>
+                onSuccess: () => { SuccessLogin(); },
+                onError: (errorMessage) =>
                 {
                     // Выводим сообщение об ошибке.
                     Device.BeginInvokeOnMainThread(() => { _errorLabel.Text = errorMessage; });

@@ -581,7 +581,7 @@ namespace Bririvo.Pages
                 // inside the form is ignored.
                 webView.Navigated += async (sender1, e1) =>
                 {
-                    if (e1.Url.StartsWith("https://api.clinic.example/Acquiring/AutoCompleteOrder", StringComparison.OrdinalIgnoreCase))
+                    if (e1.Url.StartsWith(Repository.Acquiring.COMPLETE_ORDER_URL, StringComparison.OrdinalIgnoreCase))
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {

@@ -15,7 +15,7 @@ namespace Bririvo.Pages
     public class PatientPayments : ListGroupedByTitleBase<WebApi.Shared.Data.Model.PatientPayment>
     {
         public PatientPayments()
-			: base(GroupStyle.Small)
+			: base(GroupStyle.Small, true)
 		{
 			Title = "История операций по счёту";
 

@@ -17,7 +17,7 @@ namespace Bririvo.Pages
 	public class PatientPrescriptions : ListGroupedByTitleBase<PatientPrescription>
 	{
 		public PatientPrescriptions()
-			: base(GroupStyle.Large)
+			: base(GroupStyle.Large, true)
 		{
 			Title = "Направления и назначения";
 		}

@@ -16,7 +16,7 @@ namespace Bririvo.Pages
     public class PatientRayStudies : ListGroupedByTitleBase<PatientRayStudy>
     {
 		public PatientRayStudies()
-			: base(GroupStyle.Large)
+			: base(GroupStyle.Large, true)
 		{
 			Title = "Лучевая диагностика";
 

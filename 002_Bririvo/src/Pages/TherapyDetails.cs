@@ -1,7 +1,5 @@
-using Brimevex.Data;
 using Brimevex.Global;
 using Brimevex.Mobile;
-using Brimevex.Mobile.Device;
 using Bririvo.Controls;
 using Bririvo.Data;
 using Bririvo.Pages.Base;

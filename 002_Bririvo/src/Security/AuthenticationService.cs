@@ -2,7 +2,7 @@ using Brimevex.Global;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Bririvo.Data.Repository;
+using static Bririvo.Data.Repository;
 using Bririvo.WebApi.Shared.Data.Model;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
@@ -18,12 +18,12 @@ namespace Bririvo.Security
         public static AuthenticationChangedDelegate OnLoggedIn;
         public static AuthenticationChangedDelegate OnLoggedOut;
         /// <summary>
-        /// Clears the credentials and makes a new GUID before each attempt, so nothing from an
+        /// Clears the credentials and push registration before each attempt, so nothing from an
         /// earlier session is left if this one fails.
         /// </summary>
         public static async Task LoginWithPasswordAsync(string card, string password, Action onSuccess, MethodResultErrorDelegate onError)
         {
-            await App.User.ResetCredentialsAsync(shouldRecreateGUID: true);
+            await App.User.ResetCredentialsAsync(unregisterPush: true);
 
             App.User.Card = GetFormattedCard(card);
             // The card is stored in its formatted form before the server call, and that same value
@@ -45,7 +45,7 @@ namespace Bririvo.Security
         /// </summary>
         public static async Task SendSmsCodeAsync(string card, string phone, Action<Guid> onSuccess, MethodResultErrorDelegate onError)
         {
-            await App.User.ResetCredentialsAsync(shouldRecreateGUID: true);
+            await App.User.ResetCredentialsAsync(unregisterPush: true);
 
             App.User.Card = GetFormattedCard(card);
             // The phone is normalized and a leading "+7" becomes "8" before it is stored and sent.
@@ -158,7 +158,7 @@ namespace Bririvo.Security
         {
             IsLoggedIn = false;
             if (!App.User.IsDemoMode)
-                await App.User.ResetCredentialsAsync(shouldRecreateGUID: true);
+                await App.User.ResetCredentialsAsync(unregisterPush: true);
             App.User.IsDemoMode = false;
             OnLoggedOut?.Invoke();
         }

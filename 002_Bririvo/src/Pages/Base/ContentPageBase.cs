@@ -157,6 +157,12 @@ namespace Bririvo.Pages.Base
             }
         }
 
+        protected abstract Task<DataContainer<T>> GetDataAsync(bool refresh, DataQuery<T>.CacheRefreshedDelegate onCacheRefreshed);
+
+        protected abstract Task DataLoadedAsync();
+
+        protected abstract Task DataChangedAsync();
+
         #endregion Protected methods
 
         #region Private methods

@@ -4,13 +4,11 @@ using Brimevex.Mobile;
 using Brimevex.Mobile.Data;
 using Bririvo.Controls;
 using Bririvo.Data;
-using Bririvo.Data.Constants;
 using Bririvo.WebApi.Shared.Data.Model;
 using Bririvo.Data.Converters;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Brimevex.Global;
-using Bririvo.Pages.Main;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Brimevex.Mobile.Forms;
@@ -48,13 +46,13 @@ namespace Bririvo.Pages.Base
 
                 // Prices load after schedules, so the schedule blocks can appear while the price
                 // request is still pending.
-                ExamPrices = await Repository.Prices.GetListEmployeeExam();
+                ExamPrices = await Repository.Prices.GetListEmployeeExam(false);
 
                 ExamPricesLoaded?.Invoke();
 
                 // Rebinding makes cells created after both loads convert again and read the
                 // now-filled properties directly.
-                await BindDataAsync();
+                await BindDataAsync(true);
 
                 // Schedules.Date is read with .Value, so the schedule container is expected to
                 // carry a timestamp whenever it loads.

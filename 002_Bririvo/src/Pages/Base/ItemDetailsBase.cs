@@ -71,6 +71,12 @@ namespace Bririvo.Pages.Base
             await ShowDataAsync();
         }
 
+        protected abstract string GetTitle();
+
+        protected abstract string GetDescription();
+
+        protected abstract string GetImageUrl();
+
         protected virtual async Task<View> GetHeaderAsync()
         {
             return null;
@@ -131,7 +137,7 @@ namespace Bririvo.Pages.Base
             var imageUrl = GetImageUrl();
             // An empty or null image URL yields null, which the Cover layout treats as having no
             // image.
-            var imageAbsUrl = !string.IsNullOrEmpty(imageUrl) ? Data.Converters.ImageUrlConverter.GetAbsoluteUrl(imageUrl) : null;
+            var imageAbsUrl = !string.IsNullOrEmpty(imageUrl) ? Bririvo.Data.Converters.ImageUrlConverter.GetAbsoluteUrl(imageUrl) : null;
             var actionButtons = GetActionButtons();
             var addButtons = GetAddButtons();
             var descriptionButton = new Button()

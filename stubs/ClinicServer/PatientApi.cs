@@ -131,6 +131,7 @@ namespace ClinicServer
             var data = app.Services.GetRequiredService<ClinicData>();
             var options = new JsonSerializerOptions(ClinicData.JsonOptions);
             options.Converters.Add(new RelativeDateConverter());
+            options.Converters.Add(new JsonStringEnumConverter());
             var patients = data.Read<JsonElement>("patients").Deserialize<List<PatientRow>>(options) ?? new();
             var log = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger("ClinicServer");
             var state = new PatientState { Data = data, Patients = patients, Sms = new SmsGateway(log), Acquiring = new AcquiringState() };
@@ -175,7 +176,18 @@ namespace ClinicServer
             Records("GetEndoscopyStudies", p => p.EndoscopyStudies.ToList());
             Records("GetHistologyStudies", p => p.HistologyStudies.ToList());
             Records("GetPayments", p => p.Payments.OrderByDescending(o => o.Date).ToList());
-            Records("GetAcquirings", p => p.Acquirings.OrderByDescending(o => o.Date).ToList());
+            // Receipts of the data file are paths on this server.
+            app.MapGet("/Patient/GetAcquirings", (HttpContext c) =>
+            {
+                var p = state.Who(c);
+                if (p == null) return Results.Unauthorized();
+                lock (state.Lock)
+                    return Results.Json(p.Acquirings.OrderByDescending(o => o.Date).Select(o => new PatientAcquiring
+                    {
+                        Date = o.Date, Amount = o.Amount, State = o.State, StateText = o.StateText,
+                        ReceiptUrl = o.ReceiptUrl?.StartsWith('/') == true ? $"{c.Request.Scheme}://{c.Request.Host}{o.ReceiptUrl}" : o.ReceiptUrl
+                    }).ToList());
+            });
             Records("GetOrders", p => p.Orders.ToList());
 
             // GET with a side effect: cancels one of the patient's appointments and frees its slot.

@@ -3,6 +3,7 @@
 // (or a test) read the shown page as text and act on it with plain commands.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -97,7 +98,7 @@ namespace Bririvo.Host
             {
                 try { action(); }
                 catch (Exception ex) { _context.Errors.Add(ex); }
-                _context.Pump(IdleMs, TimeoutMs, () => HttpWatch.IsBusy);
+                _context.Pump(IdleMs, TimeoutMs, () => HttpWatch.IsBusy || (_context.IsRunning && !_alerts.Any()));
                 return Render();
             }
             finally
@@ -119,13 +120,17 @@ namespace Bririvo.Host
             Device.PlatformServices = _platform;
             Device.Info = new HostDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
+            // The phone's language: the app formats dates and numbers with the current culture.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("ru-RU");
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentCulture;
             Ticker.SetDefault(null);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResourcesProvider());
             DependencyService.RegisterSingleton<IUser>(new User());
             DependencyService.RegisterSingleton<IDevice>(_device = new HostDevice());
 
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => _alerts.Add(args));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => _alerts.Add(args));
+            // A page may ask from any thread; the dialogs are kept on the UI thread.
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => AddAlert(args));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => AddAlert(args));
 
             _messages = new Adapters.MessagesAdapter();
             Brimevex.Mobile.App.AdapterFactory = new AdapterFactory
@@ -148,8 +153,18 @@ namespace Bririvo.Host
             if (!_unobservedHooked)
             {
                 _unobservedHooked = true;
-                TaskScheduler.UnobservedTaskException += (sender, e) => _current?._context.Errors.Add(e.Exception.GetBaseException());
+                TaskScheduler.UnobservedTaskException += (sender, e) =>
+                {
+                    var session = _current;
+                    session?._context.Post(_ => session._context.Errors.Add(e.Exception.GetBaseException()), null);
+                };
             }
+        }
+
+        private void AddAlert(object alert)
+        {
+            if (Thread.CurrentThread == _context.Thread) _alerts.Add(alert);
+            else _context.Post(_ => _alerts.Add(alert), null);
         }
 
         private void End()

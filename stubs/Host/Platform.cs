@@ -27,6 +27,15 @@ namespace Bririvo.Host
         public Thread Thread { get; set; }
         public List<Exception> Errors { get; } = new List<Exception>();
 
+        private int _operations;
+
+        /// <summary>Async void handlers (page events, taps) still running, e.g. waiting for the cache file or the server.</summary>
+        public bool IsRunning => Volatile.Read(ref _operations) > 0;
+
+        public override void OperationStarted() => Interlocked.Increment(ref _operations);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
+
         public override void Post(SendOrPostCallback d, object state) => Enqueue(d, state, false);
 
         /// <summary>Animation ticks: they run like any callback but do not keep the queue busy.</summary>
@@ -85,16 +94,16 @@ namespace Bririvo.Host
                 {
                     try { item.Callback(item.State); }
                     catch (Exception ex) { Errors.Add(ex); }
-                    if (!item.IsTick) lastWork = clock.ElapsedMilliseconds;
+                    if (!item.IsTick)
+                    {
+                        lastWork = clock.ElapsedMilliseconds;
+                        continue;
+                    }
                 }
-                else if (isBusy())
-                {
+                if (isBusy())
                     lastWork = clock.ElapsedMilliseconds;
-                }
                 else if (clock.ElapsedMilliseconds - lastWork >= idleMs)
-                {
                     break;
-                }
             }
         }
     }
@@ -311,9 +320,14 @@ namespace Bririvo.Host
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 
-    /// <summary>The concrete user of the platform head; everything is in UserBase.</summary>
+    /// <summary>The concrete user of the platform head; it keeps the biometry choice across restarts, as a phone's settings do.</summary>
     public class User : Bririvo.Security.UserBase
     {
+        public override bool IsBiometryAllowed
+        {
+            get => Xamarin.Essentials.SecureStorage.GetAsync(nameof(IsBiometryAllowed)).Result == bool.TrueString;
+            set { if (value) Xamarin.Essentials.SecureStorage.SetAsync(nameof(IsBiometryAllowed), bool.TrueString); else Xamarin.Essentials.SecureStorage.Remove(nameof(IsBiometryAllowed)); }
+        }
     }
 
     /// <summary>The phone: a 1080x1920 screen, no push service, no keyboard, no other apps.</summary>

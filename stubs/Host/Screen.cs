@@ -37,6 +37,7 @@ namespace Bririvo.Host
         private readonly HashSet<Element> _consumed = new HashSet<Element>();
         private readonly Dictionary<WebView, string> _webUrls = new Dictionary<WebView, string>();
         private int _launchedShown;
+        private string _lastLabel;
 
         #region Commands
 
@@ -46,6 +47,12 @@ namespace Bririvo.Host
             var verb = (space < 0 ? command : command.Substring(0, space)).ToLowerInvariant();
             var arg = space < 0 ? string.Empty : command.Substring(space + 1).Trim();
             Scan();
+            // A dialog is modal: the page under it takes no taps until it is answered (back dismisses it).
+            if (_alerts.Any() && verb != "" && verb != "quit" && verb != "answer" && verb != "back")
+            {
+                _notes.Add("? answer the alert first");
+                return;
+            }
             switch (verb)
             {
                 case "":
@@ -81,7 +88,10 @@ namespace Bririvo.Host
                     else list.BeginRefresh();
                     break;
                 case "back":
-                    if (!App.MainPage.SendBackButtonPressed()) _notes.Add("(back: nothing to go back to, the app would close)");
+                    // An open drawer closes first (the Android renderer does that), then the pages get the key.
+                    if (_alerts.Any()) Dismiss();
+                    else if (App.MainPage is FlyoutPage drawer && drawer.IsPresented) drawer.IsPresented = false;
+                    else if (!App.MainPage.SendBackButtonPressed()) _notes.Add("(back: nothing to go back to, the app would close)");
                     break;
                 case "answer":
                     Answer(arg);
@@ -143,6 +153,14 @@ namespace Bririvo.Host
             var text = Buttons(alert).First(b => Same(b, button));
             if (alert is AlertArguments a) a.SetResult(text == a.Accept);
             else ((ActionSheetArguments)alert).SetResult(text);
+        }
+
+        private void Dismiss()
+        {
+            var alert = _alerts.Last();
+            _alerts.Remove(alert);
+            if (alert is AlertArguments a) a.SetResult(false);
+            else ((ActionSheetArguments)alert).SetResult(((ActionSheetArguments)alert).Cancel);
         }
 
         /// <summary>The shown WebView navigates to url, raising Navigating and (unless cancelled) Navigated.</summary>
@@ -214,7 +232,7 @@ namespace Bririvo.Host
             EnablePlatform(App.MainPage);
             SetMessagesContainers();
 
-            var title = $"== {page.Title} ==";
+            var title = $"== {OneLine(page.Title)} ==";
             foreach (var tool in page.ToolbarItems)
             {
                 var item = tool;
@@ -249,7 +267,8 @@ namespace Bririvo.Host
                     return;
                 case InputView input:
                     var placeholder = (input as Entry)?.Placeholder ?? (input as SearchBar)?.Placeholder ?? (input as Editor)?.Placeholder;
-                    _inputs.Add(new KeyValuePair<string, InputView>(placeholder, input));
+                    // An entry without placeholder is named by the label above it.
+                    _inputs.Add(new KeyValuePair<string, InputView>(string.IsNullOrEmpty(placeholder) ? _lastLabel : placeholder, input));
                     Add(sink, $"{{{placeholder}}} {OneLine(input.Text)}" + Disabled(input), placeholder);
                     return;
                 case Switch toggle:
@@ -269,7 +288,7 @@ namespace Bririvo.Host
                     var value = OneLine(text.FormattedText != null ? string.Concat(text.FormattedText.Spans.Select(o => o.Text)) : text.Text);
                     if (string.IsNullOrWhiteSpace(value)) return;
                     if (IsTappable(text)) AddTappable(sink, $"<{value}>", value, () => SendTapped(text), () => text.IsEnabled);
-                    else Add(sink, value, value);
+                    else Add(sink, value, _lastLabel = value);
                     return;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning) Add(sink, "(loading)", null);

@@ -309,7 +309,7 @@ namespace Bririvo.Pages
             var button = new Button { Text = "Подобрать другие даты", Style = Styles.GetStyle(Styles.Name.ButtonPrimary) };
             button.Clicked += async (sender, e) =>
             {
-                SendBackButtonPressed();
+                await Navigation.PopAsync();
             };
             Content = new StackLayout
             {

@@ -247,7 +247,7 @@ namespace Bririvo.Pages.Base
                 {
                     Spacing = 0,
                     VerticalOptions = LayoutOptions.FillAndExpand,
-                    Children = { htmlView, buttonsLayout }
+                    Children = { htmlView, header, buttonsLayout }
                 };
             });
         }

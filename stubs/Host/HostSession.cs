@@ -98,7 +98,7 @@ namespace Bririvo.Host
             {
                 try { action(); }
                 catch (Exception ex) { _context.Errors.Add(ex); }
-                _context.Pump(IdleMs, TimeoutMs, () => HttpWatch.IsBusy || (_context.IsRunning && !_alerts.Any()));
+                _context.Pump(IdleMs, TimeoutMs, () => HttpWatch.IsBusy || (_context.IsRunning && !_alerts.Any()) || IsLoading());
                 return Render();
             }
             finally
@@ -148,6 +148,7 @@ namespace Bririvo.Host
             AuthenticationService.OnLoggedIn = null;
             AuthenticationService.OnLoggedOut = null;
             Bririvo.App.FingerprintCancellation = new CancellationTokenSource();
+            typeof(Pages.ConsultationForm).GetProperty("Result", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
 
             HttpWatch.Start();
             if (!_unobservedHooked)
@@ -263,6 +264,21 @@ namespace Bririvo.Host
                 if (element is VisualElement view && !view.IsPlatformEnabled)
                     view.IsPlatformEnabled = true;
             }
+        }
+
+        /// <summary>A page still loading shows a running spinner (work on the pool, e.g. the cache file, is not queued yet).</summary>
+        private bool IsLoading()
+        {
+            var page = ShownPage;
+            return page != null && page.Descendants().Any(o =>
+                ((o is ActivityIndicator indicator && indicator.IsRunning) || (o is ListView list && list.IsRefreshing)) && IsVisible(o));
+        }
+
+        private static bool IsVisible(Element element)
+        {
+            for (; element != null; element = element.Parent)
+                if (element is VisualElement view && !view.IsVisible) return false;
+            return true;
         }
 
         private void SetMessagesContainers()

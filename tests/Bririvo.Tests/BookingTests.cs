@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using Bririvo.Pages;
 using Xunit;
 
@@ -11,17 +10,10 @@ namespace Bririvo.Tests
     {
         private static readonly DateTime Tomorrow = DateTime.Today.AddDays(1);
 
-        public BookingTests()
-        {
-            // The form keeps its request in a static; a new process would start without one.
-            typeof(ConsultationForm).GetProperty("Result", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
-
-        /// <summary>Runs the command and then waits (re-reading the screen) until it shows the text.</summary>
+        /// <summary>Runs the command and checks that the screen shows the text.</summary>
         private string Go(string command, string expect)
         {
             var screen = Do(command);
-            for (var i = 0; i < 30 && !screen.Contains(expect); i++) screen = Do("");
             Assert.Contains(expect, screen);
             return screen;
         }

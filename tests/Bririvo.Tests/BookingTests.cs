@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Bririvo.Pages;
 using Xunit;
 
 namespace Bririvo.Tests

@@ -98,7 +98,7 @@ namespace Bririvo.Host
             {
                 try { action(); }
                 catch (Exception ex) { _context.Errors.Add(ex); }
-                _context.Pump(IdleMs, TimeoutMs, () => HttpWatch.IsBusy || (_context.IsRunning && !_alerts.Any()) || IsLoading());
+                _context.Pump(IdleMs, TimeoutMs, () => HttpWatch.IsBusy || IsLoading());
                 return Render();
             }
             finally

@@ -27,15 +27,6 @@ namespace Bririvo.Host
         public Thread Thread { get; set; }
         public List<Exception> Errors { get; } = new List<Exception>();
 
-        private int _operations;
-
-        /// <summary>Async void handlers (page events, taps) still running, e.g. waiting for the cache file or the server.</summary>
-        public bool IsRunning => Volatile.Read(ref _operations) > 0;
-
-        public override void OperationStarted() => Interlocked.Increment(ref _operations);
-
-        public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
-
         public override void Post(SendOrPostCallback d, object state) => Enqueue(d, state, false);
 
         /// <summary>Animation ticks: they run like any callback but do not keep the queue busy.</summary>

@@ -35,7 +35,6 @@ namespace Bririvo.Host
         private PlatformServices _platform;
         private HostDevice _device;
         private Adapters.MessagesAdapter _messages;
-        private int _shownUris;
 
         public HostSession(string apiUrl, Guid? appId = null, string dataDir = null)
         {
@@ -93,12 +92,12 @@ namespace Bririvo.Host
         {
             var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(_context);
-            _context.Thread = Thread.CurrentThread;
+            _context.Thread = PoolWatch.UiThread = Thread.CurrentThread;
             try
             {
                 try { action(); }
                 catch (Exception ex) { _context.Errors.Add(ex); }
-                _context.Pump(IdleMs, TimeoutMs, () => HttpWatch.IsBusy || IsLoading());
+                _context.Pump(IdleMs, TimeoutMs, () => HttpWatch.IsBusy || PoolWatch.IsBusy || IsLoading());
                 return Render();
             }
             finally
@@ -151,6 +150,7 @@ namespace Bririvo.Host
             typeof(Pages.ConsultationForm).GetProperty("Result", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
 
             HttpWatch.Start();
+            PoolWatch.Start();
             if (!_unobservedHooked)
             {
                 _unobservedHooked = true;

@@ -1,8 +1,10 @@
 // Stands in for the platform head (normally an Android project): the UI loop, the Xamarin.Forms
 // platform services that Forms.Init would set, and the app's own platform services (IUser, IDevice).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
@@ -130,6 +132,40 @@ namespace Bririvo.Host
 
         public void OnCompleted() { }
         public void OnError(Exception error) { }
+    }
+
+    /// <summary>
+    /// Counts the tasks that the UI thread put on the thread pool and that have not finished (the
+    /// cache's SQLite calls run there), so the loop waits for them as for the server's answers.
+    /// </summary>
+    public class PoolWatch : EventListener
+    {
+        private static readonly ConcurrentDictionary<int, bool> _running = new ConcurrentDictionary<int, bool>();
+        private static PoolWatch _listener;
+
+        public static Thread UiThread { get; set; }
+        public static bool IsBusy => !_running.IsEmpty;
+
+        public static void Start()
+        {
+            if (_listener == null)
+                _listener = new PoolWatch();
+        }
+
+        protected override void OnEventSourceCreated(EventSource source)
+        {
+            // Keywords TaskTransfer | Tasks | TaskStops: TaskScheduled and TaskCompleted.
+            if (source.Name == "System.Threading.Tasks.TplEventSource")
+                EnableEvents(source, EventLevel.Informational, (EventKeywords)0x43);
+        }
+
+        protected override void OnEventWritten(EventWrittenEventArgs e)
+        {
+            if (e.EventName != "TaskScheduled" && e.EventName != "TaskCompleted") return;
+            var id = (int)e.Payload[e.PayloadNames.IndexOf("TaskID")];
+            if (e.EventName == "TaskCompleted") _running.TryRemove(id, out _);
+            else if (Thread.CurrentThread == UiThread) _running[id] = true;
+        }
     }
 
     /// <summary>What Forms.Init sets on a phone: the loop, timers, ticker, sizes and a file store.</summary>

@@ -12,23 +12,6 @@ namespace Bririvo.Tests
 {
     public class InformationTests : AppTestBase
     {
-        /// <summary>Runs the commands, each until a shown list has its rows or a message (the cache read shows no spinner).</summary>
-        private new string Do(params string[] commands)
-        {
-            string screen = null;
-            foreach (var command in commands)
-            {
-                screen = base.Do(command);
-                for (var i = 0; i < 20 && IsListPending(); i++)
-                    screen = base.Do("");
-            }
-            return screen;
-        }
-
-        private bool IsListPending() =>
-            Session.ShownPage.Descendants().OfType<ListView>().Any(o => o.IsVisible && o.ItemsSource == null) &&
-            !Session.ShownPage.Descendants().OfType<MessagePanel>().Any(o => o.IsVisible);
-
         private string Open(string menuItem)
         {
             Start();

@@ -33,15 +33,6 @@ namespace Bririvo.Tests
             return Do("type 12345 = 54321", "type 19 = 20", $"type +7 = {phone}", "tap Получить СМС-код");
         }
 
-        /// <summary>Runs the UI queue again until the text shows (an answer may come after an idle pause).</summary>
-        private string WaitFor(string text)
-        {
-            var screen = Do("");
-            for (var i = 0; i < 20 && !screen.Contains(text); i++)
-                screen = Do("");
-            return screen;
-        }
-
         [Fact]
         public void PasswordLoginOpensTheAccount()
         {
@@ -211,8 +202,7 @@ namespace Bririvo.Tests
             Do("tap Оплата", "type Сумма = 1000", "type ФИО плательщика = Соколова Анна Сергеевна", "type Email = anna@mail.ru", "tap Оплатить картой");
             var order = Patients.Acquiring.Orders.Single();
             Assert.Equal(100000, order.Amount);
-            Do($"go {order.ReturnUrl}?orderId={order.Id}");
-            var screen = WaitFor("Ошибка при оплате!");
+            var screen = Do($"go {order.ReturnUrl}?orderId={order.Id}");
             Assert.Contains("Ошибка при оплате!\nОплата не завершена. Средства не списаны.", screen);
         }
 
@@ -226,8 +216,7 @@ namespace Bririvo.Tests
             Assert.Equal(new[] { System.Guid.Parse("c1000000-0000-4000-8000-000000000003") }, order.Bills);
             Assert.Equal(220000, order.BillsAmount);
             Patients.Acquiring.MarkPaid(order.Id);
-            Do($"go {order.ReturnUrl}?orderId={order.Id}");
-            var screen = WaitFor("Благодарим за оплату!");
+            var screen = Do($"go {order.ReturnUrl}?orderId={order.Id}");
             Assert.Contains("Благодарим за оплату!\nОплата на сумму 2 200 ₽", screen);
         }
 

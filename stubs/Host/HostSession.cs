@@ -266,7 +266,7 @@ namespace Bririvo.Host
             }
         }
 
-        /// <summary>A page still loading shows a running spinner (work on the pool, e.g. the cache file, is not queued yet).</summary>
+        /// <summary>A page still loading shows a running spinner or a refreshing list.</summary>
         private bool IsLoading()
         {
             var page = ShownPage;

@@ -306,14 +306,13 @@ namespace Bririvo.Host
                 {
                     // Something inside can be tapped on its own: show the inside as it is.
                     sink.AddRange(inner);
-                    _targets.Add(new Target { Texts = texts, Act = () => SendTapped(view), IsEnabled = () => view.IsEnabled });
                 }
                 else
                 {
                     if (!texts.Any()) texts.Add(ImageName(view));
                     Add(sink, $"<{string.Join(" | ", texts)}>", string.Join(" | ", texts));
-                    _targets.Add(new Target { Texts = texts, Act = () => SendTapped(view), IsEnabled = () => view.IsEnabled });
                 }
+                _targets.Add(new Target { Texts = texts, Act = () => SendTapped(view), IsEnabled = () => view.IsEnabled });
                 return;
             }
 

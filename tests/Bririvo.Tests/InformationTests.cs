@@ -239,7 +239,8 @@ namespace Bririvo.Tests
             Do("tap Кардиологическое отделение", "back");
             var key = Repository.GetUri("/Departments/GetDetails?departmentId=5&width=2000&height=2000&exactSize=False").AbsoluteUri;
             var row = App.Db.GetCacheObjectAsync(key).Result;
-            row.CreationDate = DateTime.Now.AddHours(-25);
+            // Yesterday at midnight is more than a day ago and "вчера" whatever the time of the run.
+            row.CreationDate = DateTime.Today.AddDays(-1);
             App.Db.SaveCacheObjectAsync(row).Wait();
 
             var screen = Do("tap Кардиологическое отделение");

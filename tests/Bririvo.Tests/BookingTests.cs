@@ -70,6 +70,8 @@ namespace Bririvo.Tests
             Go("tap Записаться на исследование", "[Оформить заявку]");
             screen = Go("tap Оформить заявку", "calendar");
             Assert.Contains("# Исследования\n- Электрокардиография", screen);
+            Go("back", "Ближайшая запись");
+            Go("back", "[Выбран 1 специалист]");
         }
 
         [Fact]
@@ -124,6 +126,20 @@ namespace Bririvo.Tests
             Assert.Contains("Это время недоступно", Go("tap 09:00 #1", "09:00"));
             Go("answer Понятно", "09:15");
             Assert.DoesNotContain("Это время недоступно", Go("tap 10:00", "10:00"));
+
+            // A slot that encloses the chosen one is locked too: with Иванов released, УЗИ 10:20-10:40
+            // locks Попова 10:00-11:00 (#3: #2 is Иванов's row, which holds his 10:00 as well).
+            Go("tap 10:00", "10:00");
+            Go("menu", "Врачи и специалисты");
+            Go("tap Врачи и специалисты", "Попова");
+            Go("tap Попова", "Записаться на приём");
+            Go("tap Записаться на приём", "calendar");
+            Go("menu", "Запись на диагностику");
+            Go("tap Запись на диагностику", "УЗИ почек");
+            Go("tap УЗИ почек и мочевого пузыря", "Записаться на это исследование");
+            PickDay(Go("tap Записаться на это исследование", "calendar"), DateTime.Today.AddDays(2), "10:20");
+            Go("tap 10:20", "10:20");
+            Go("tap 10:00 #3", "Это время недоступно");
         }
 
         [Fact]

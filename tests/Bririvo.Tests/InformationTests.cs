@@ -96,6 +96,11 @@ namespace Bririvo.Tests
             Assert.Contains("- Лапароскопическая холецистэктомия\n- Герниопластика", screen);
             Assert.Contains("== Отделение общей хирургии ==", Do("back", "tap Об отделении"));
 
+            // A doctor with only a first-visit price shows that price alone.
+            screen = Do("menu", "tap Врачи и специалисты", "tap Новикова");
+            Assert.Contains("Врач ультразвуковой диагностики\nПервичный приём - 1 900р.\n", screen);
+            Assert.DoesNotContain("Повторный приём", screen);
+
             // A doctor of two departments gets one entry per department.
             screen = Do("menu", "tap Врачи и специалисты", "tap Кузнецов", "tap Подробнее");
             Assert.Contains("- Об отделении: | Урологическое отделение\n- Об отделении: | Отделение общей хирургии", screen);
@@ -189,6 +194,7 @@ namespace Bririvo.Tests
             Assert.Contains("== Стоимость услуг ==", screen);
             Assert.Contains("Стентирование коронарных артерий\n180 000р.", screen);
             Assert.Contains("Электрокардиография\n900р.", screen);
+            Assert.Contains("Расшифровка ЭКГ\n0р.", screen);
         }
 
         [Fact]
@@ -252,7 +258,10 @@ namespace Bririvo.Tests
         [Fact]
         public void CachedListsAreServedWhenTheServerIsDown()
         {
-            Open("Что мы лечим");
+            Open("Запись к врачу");
+            Do("tap Хирургия", "menu", "tap Что мы лечим");
+            // The surgeons stay cached without their schedules.
+            App.Db.DeleteCacheObjectAsync(Repository.GetUri("/Schedules/GetListByEmployees?employeeIds=1,2").AbsoluteUri).Wait();
             Server.StopAsync().Wait();
             Assert.Equal(5, Rows(Do("menu", "tap Что мы лечим")));
             var screen = Do("pull");
@@ -262,6 +271,14 @@ namespace Bririvo.Tests
             screen = Do("answer OK", "menu", "tap Методы лечения");
             Assert.Contains("Не удалось загрузить данные!", screen);
             Assert.Equal(0, Rows(screen));
+            // Departments and a section's doctors say the same when nothing is cached.
+            Assert.Contains("Не удалось загрузить данные!", Do("answer OK", "menu", "tap Отделения"));
+            screen = Do("answer OK", "menu", "tap Запись к врачу", "tap Кардиология");
+            Assert.Contains("Не удалось загрузить данные!", screen);
+            Assert.DoesNotContain("error:", screen);
+            screen = Do("answer OK", "back", "tap Хирургия");
+            Assert.Equal(2, Rows(screen));
+            Assert.DoesNotContain("error:", screen);
         }
 
         [Fact]

@@ -51,6 +51,7 @@ namespace Bririvo.Tests
             screen = Do($"type Код из СМС = {sms.Code}");
             Assert.Contains("Придумайте пароль", screen);
             screen = Do("type Придумайте пароль = secret2", "type Повторите ввод пароля = secret2", "tap Создать пароль");
+            Assert.Contains("== A54321-20 == [Выйти]", screen);
             Assert.Contains("Лицевой счёт\n[Оплата]", screen);
             Assert.Equal("secret2", Patients.ByCard("54321-20").Password);
         }
@@ -111,6 +112,8 @@ namespace Bririvo.Tests
             var screen = Do("tap Направления и назначения");
             Assert.Contains("- Лабораторная диагностика | ", screen);
             Assert.Contains("cito!", screen);
+            Assert.Contains("Забор крови из вены - 0р.", Do("tap Лабораторная диагностика"));
+            Do("back");
             screen = Do("tap Консультация кардиолога");
             Assert.Contains("Приём врача-кардиолога первичный", screen);
             screen = Do("tap Выбрать специалиста");
@@ -174,6 +177,7 @@ namespace Bririvo.Tests
             Assert.Equal(Styles.Colors.TextError, Value("11.8").TextColor);
             Assert.Equal(Color.Black, Value("4.2").TextColor);
             Assert.Equal(Color.Black, Value("12").TextColor);
+            Assert.Contains("Альбумин\nНорма: от 35\n", Do("back", "tap Биохимический анализ крови"));
         }
 
         [Fact]
@@ -234,6 +238,7 @@ namespace Bririvo.Tests
         [Fact]
         public void BillsSumFollowsTheToggles()
         {
+            Patients.ByCard("54321-20").Contract.Type = "DEPOSIT";
             LoginWithBills();
             var screen = Do("tap Оплата");
             Assert.Contains("Итого 750 ₽\n[Оплатить 2 550 ₽]", screen);
@@ -241,9 +246,10 @@ namespace Bririvo.Tests
             Assert.DoesNotContain("Компьютерная томография", screen);
             screen = Do("toggle Счёт от");
             Assert.Contains("[Оплатить 750 ₽]", screen);
-            screen = Do("tap Оплатить #1");
+            screen = Do("tap Оплатить 750");
             Assert.Contains("Оплата выбранных счетов\n{Сумма платежа (₽)} 750 (disabled)", screen);
             Assert.Contains("[Отменить]", screen);
+            Assert.Contains("Внесение средств на депозит\n{Сумма платежа (₽)} \n", Do("tap Отменить"));
         }
 
         [Fact]
@@ -271,6 +277,7 @@ namespace Bririvo.Tests
             screen = SmsCodeStep("9267654321");
             var code = Patients.Sms.Sent.Last().Code;
             screen = Do($"type Код из СМС = {(code == 1000 ? 1001 : code - 1)}");
+            Assert.Contains("Неверный код.", screen);
             Assert.Contains("Код из СМС\n{} \n", screen);
             Assert.DoesNotContain("Придумайте пароль", screen);
             screen = SmsCodeStep("9161234567");

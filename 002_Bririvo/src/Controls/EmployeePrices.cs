@@ -84,9 +84,10 @@ namespace Bririvo.Controls
 			SecondExamMinPrice = prices.Min(o => o.SecondExamPrice);
 			SecondExamMaxPrice = prices.Max(o => o.SecondExamPrice);
 
-			// Both prices must be positive. Otherwise the content is never assigned, so the view
-			// stays empty and hiding the unattached layout has no visible effect.
-			if (FirstExamMinPrice <= 0 || SecondExamMinPrice <= 0) {
+			// At least one price must be positive; each label below shows only a positive price.
+			// Otherwise the content is never assigned, so the view stays empty and hiding the
+			// unattached layout has no visible effect.
+			if (FirstExamMinPrice <= 0 && SecondExamMinPrice <= 0) {
 				layout.IsVisible = false;
 				return;
 			}

@@ -147,11 +147,11 @@ namespace Bririvo.Pages
                         {
                             foreach (var selectedItem in selectedItems)
                             {
-                                // Marks a slot as locked when its start or end falls inside a
-                                // selected range of any item. The item's own selected slot is
-                                // matched too, but the IsLocked setter ignores it while it is
-                                // selected.
-                                if (time.IsAvailable && time.FromTime >= selectedItem.FromTime && time.FromTime < selectedItem.ToTime ||
+                                // Marks a slot as locked when its range overlaps a selected range
+                                // of any item, in whichever order the two were chosen. The item's
+                                // own selected slot is matched too, but the IsLocked setter ignores
+                                // it while it is selected.
+                                if (time.IsAvailable && time.FromTime < selectedItem.ToTime && time.ToTime > selectedItem.FromTime ||
                                     time.ToTime > selectedItem.FromTime && time.ToTime <= selectedItem.ToTime)
                                 {
                                     time.IsLocked = true;

@@ -43,6 +43,9 @@ namespace Bririvo.Pages
                 onDownloadEnded: () => DownloadEnded(),
                 onCacheRefreshed: onCacheRefreshed);
 
+            // A failed load is passed on as null, so the list shows its failure message.
+            if (list == null) return null;
+
             // Parents are collected before filtering the items, because GetGroupTitle looks them
             // up later by ParentId.
             _groups = new Dictionary<int, Department>();

@@ -18,9 +18,10 @@ namespace Bririvo.Pages
             : base(true)
 		{
             Title = "Запись на диагностику";
-            // Unlike the doctor booking screen, this button is built with true and is not
-            // refreshed when the page appears.
-            Footer.Content = new ConsultationButton(true);
+            // As on the doctor booking screen, the button refreshes each time the page appears.
+            var consultationButton = new ConsultationButton(false);
+            Footer.Content = consultationButton;
+            Appearing += async (sender, e) => await consultationButton.UpdateAsync();
 		}
 
         #region Implementation

@@ -68,12 +68,10 @@ namespace Bririvo.Pages
 						bool minIsDecimal = decimal.TryParse(item1.NormMin != null ? item1.NormMin.Replace(".", ",") : "null", out var minValue);
 						bool maxIsDecimal = decimal.TryParse(item1.NormMax != null ? item1.NormMax.Replace(".", ",") : "null", out var maxValue);
 
-						// Both bounds give a range such as "3.5-5.1"; a lone numeric minimum is
-						// shown bare; a lone non-numeric bound is shown as it is.
+						// Both bounds give a range such as "3.5-5.1"; a lone numeric bound takes
+						// "от" or "до"; a lone non-numeric bound is shown as it is.
 						if (item1.NormMin != null && item1.NormMax != null)
 							norms = item1.NormMin + "-" + item1.NormMax;
-						else if (item1.NormMin != null && minIsDecimal && item1.NormMax == null)
-							norms = item1.NormMin;
 						else if (item1.NormMin != null && minIsDecimal)
 							norms = "от " + item1.NormMin;
 						else if (item1.NormMax != null && maxIsDecimal)

@@ -1,5 +1,6 @@
 using FFImageLoading.Svg.Forms;
 using Plugin.Fingerprint.Abstractions;
+using Brimevex.Global;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -615,6 +616,12 @@ namespace Bririvo.Pages
             {
                 _loading.IsVisible = true;
 
+                // Stored as AuthenticationService.SendSmsCodeAsync stores them, so the account and the
+                // booking form show this login's card and phone.
+                await App.User.ResetCredentialsAsync(unregisterPush: true);
+                App.User.Card = "A" + GetEnteredCardNumber();
+                App.User.Phone = _phoneEntry.Text.ExtractPhone().ToReadablePhone().Replace("+7", "8");
+
                 VCodeSendSmsResult sendResult = await Bririvo.Data.Repository.Patient.SendSmsCodeAsync(GetEnteredCardNumber(), _phoneEntry.Text);
 
                 _loading.IsVisible = false;
@@ -736,6 +743,8 @@ namespace Bririvo.Pages
                         {
                             PhoneStep();
                         }
+
+                        _errorLabel.Text = errorMessage;
                     });
             }
             else // Если карта введена неполностью, то показываем login step с полями ввода карты.

@@ -178,10 +178,12 @@ namespace Bririvo.Pages
                 IsVisible = false,
             };
             // Returns from bill payment to the initial view. The free-amount form comes back only
-            // for DEPOSIT contracts, because ClearForm re-enables the amount entry.
+            // for DEPOSIT contracts, under its own title, because ClearForm re-enables the amount
+            // entry.
             this._cancelButton.Clicked += async (sender, e) =>
             {
                 this.ClearForm();
+                this._formTitleLabel.Text = FORM_TITLE_DEPOSIT;
                 this._formLayout.IsVisible = this._contract != null && this._contract.Data.Type == "DEPOSIT";
                 this._ordersLayout.IsVisible = true;
                 this._cancelButton.IsVisible = false;

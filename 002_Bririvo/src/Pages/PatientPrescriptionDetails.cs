@@ -38,10 +38,10 @@ namespace Bririvo.Pages
 						if (!serviceItem.SpecializationId.HasValue)
 						{
 							formattedText.Spans.Add(new Span { Text = " - " });
-							// The "### ### ###" pattern groups digits in threes and omits leading
-							// placeholders, so 1500 gives "1 500" once trimmed, then the rouble
-							// suffix.
-							formattedText.Spans.Add(new Span { Text = $"{serviceItem.Price.Value.ToString("### ### ###").Trim()}р.", FontAttributes = FontAttributes.Bold });
+							// The "### ### ##0" pattern groups digits in threes and omits leading
+							// placeholders, so 1500 gives "1 500" once trimmed and 0 gives "0", then
+							// the rouble suffix.
+							formattedText.Spans.Add(new Span { Text = $"{serviceItem.Price.Value.ToString("### ### ##0").Trim()}р.", FontAttributes = FontAttributes.Bold });
 						}
 					}
 					formattedText.Spans.Add(new Span { Text = "\n" });

@@ -30,12 +30,12 @@ namespace Bririvo.Pages.Base
             ListView.BackgroundColor = _isShowSchedules ? Styles.Colors.LightestGray : Color.White;
 
             // Schedules and prices are fetched only after the list data arrives, because the
-            // schedule request needs the loaded employee ids; an empty list or a page without
-            // schedules skips both requests.
+            // schedule request needs the loaded employee ids; a failed load (null), an empty list or
+            // a page without schedules skips both requests.
             DataLoaded += async items =>
             {
                 // Расписание специалистов. Загружаем если это требуется и есть объекты для фильтрации
-                if (!isShowSchedules || !items.Data.Any()) return;
+                if (!isShowSchedules || items == null || !items.Data.Any()) return;
 
                 // Schedules must be assigned before SchedulesLoaded fires, since the handlers in
                 // SchedulesConverter read Schedules and would otherwise only hide the loading
@@ -55,8 +55,9 @@ namespace Bririvo.Pages.Base
                 await BindDataAsync(true);
 
                 // Schedules.Date is read with .Value, so the schedule container is expected to
-                // carry a timestamp whenever it loads.
-                MessagePanel.ShowInfo($"Расписание актуально на {Schedules.Date.Value.ToString("dd.MM.yyyy HH:mm")}");
+                // carry a timestamp whenever it loads; a failed schedule load (null) shows no date.
+                if (Schedules != null)
+                    MessagePanel.ShowInfo($"Расписание актуально на {Schedules.Date.Value.ToString("dd.MM.yyyy HH:mm")}");
             };
         }
 

@@ -45,10 +45,10 @@ namespace Bririvo.Pages.Base
                 grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
                 grid.Children.Add(new Label { Text = this.Data.Data[i].Name, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) }, 0, i);
-                // The "### ### ###" format groups digits by three with spaces, so 1250000 becomes
-                // "1 250 000р.". Trim removes the leading spaces left by unused positions in
-                // shorter numbers. A value of 0 yields only "р.".
-                grid.Children.Add(new Label { Text = $"{this.Data.Data[i].PriceValue.ToString("### ### ###").Trim()}р.", FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) }, 1, i);
+                // The "### ### ##0" format groups digits by three with spaces, so 1250000 becomes
+                // "1 250 000р." and 0 becomes "0р.". Trim removes the leading spaces left by unused
+                // positions in shorter numbers.
+                grid.Children.Add(new Label { Text = $"{this.Data.Data[i].PriceValue.ToString("### ### ##0").Trim()}р.", FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) }, 1, i);
             }
 
             // The page content is replaced on the main thread, because the data events may be

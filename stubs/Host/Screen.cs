@@ -36,6 +36,7 @@ namespace Bririvo.Host
         private readonly List<WebView> _webViews = new List<WebView>();
         private readonly HashSet<Element> _consumed = new HashSet<Element>();
         private readonly Dictionary<WebView, string> _webUrls = new Dictionary<WebView, string>();
+        private int _openedShown;
         private int _launchedShown;
         private string _lastLabel;
 
@@ -200,9 +201,10 @@ namespace Bririvo.Host
             _context.Errors.Clear();
             if (_platform != null)
             {
-                var opened = _platform.OpenedUris.Concat(_device.LaunchedUris).ToList();
-                lines.AddRange(opened.Skip(_launchedShown).Select(o => "opened: " + o));
-                _launchedShown = opened.Count;
+                // Each list is counted on its own, so every address shows once, after the command that opened it.
+                lines.AddRange(_platform.OpenedUris.Skip(_openedShown).Concat(_device.LaunchedUris.Skip(_launchedShown)).Select(o => "opened: " + o));
+                _openedShown = _platform.OpenedUris.Count;
+                _launchedShown = _device.LaunchedUris.Count;
             }
             lines.AddRange(Scan());
             foreach (var alert in _alerts)
@@ -405,7 +407,9 @@ namespace Bririvo.Host
                 case UrlWebViewSource source:
                     return source.Url;
                 case HtmlWebViewSource html:
-                    var text = OneLine(WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html.Html ?? string.Empty, "<(style|script)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase), "<[^>]+>", " ")));
+                    // A media tag leaves its address as "img:URL" (or video:, source:) among the text.
+                    var media = Regex.Replace(html.Html ?? string.Empty, "<(img|video|source)\\b[^>]*?\\bsrc=\"([^\"]*)\"[^>]*>", " $1:$2 ", RegexOptions.IgnoreCase);
+                    var text = OneLine(WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(media, "<(style|script)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase), "<[^>]+>", " ")));
                     return "html: " + (text.Length > 300 ? text.Substring(0, 300) + "…" : text);
                 default:
                     return string.Empty;

@@ -182,8 +182,7 @@ namespace Bririvo.Tests
             Open("Отделения");
             var screen = Do("tap Отделение общей хирургии", "tap Ещё", "tap Фотогалерея");
             Assert.Contains("== Фотогалерея ==", screen);
-            Assert.Contains("Операционная       Палата", screen);
-            Assert.Contains("https://clinic.example/images/gallery/dep2-2.jpg", Html());
+            Assert.Matches(@"web: html: img:https://clinic\.example/images/gallery/dep2-1\.jpg +Операционная +img:https://clinic\.example/images/gallery/dep2-2\.jpg +Палата", screen);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using FFImageLoading.Svg.Forms;
 using Plugin.Fingerprint.Abstractions;
-using Brimevex.Global;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -618,9 +617,7 @@ namespace Bririvo.Pages
 
                 // Stored as AuthenticationService.SendSmsCodeAsync stores them, so the account and the
                 // booking form show this login's card and phone.
-                await App.User.ResetCredentialsAsync(unregisterPush: true);
-                App.User.Card = "A" + GetEnteredCardNumber();
-                App.User.Phone = _phoneEntry.Text.ExtractPhone().ToReadablePhone().Replace("+7", "8");
+                await AuthenticationService.StoreSmsCredentialsAsync(GetEnteredCardNumber(), _phoneEntry.Text);
 
                 VCodeSendSmsResult sendResult = await Bririvo.Data.Repository.Patient.SendSmsCodeAsync(GetEnteredCardNumber(), _phoneEntry.Text);
 

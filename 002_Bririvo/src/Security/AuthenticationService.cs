@@ -45,17 +45,25 @@ namespace Bririvo.Security
         /// </summary>
         public static async Task SendSmsCodeAsync(string card, string phone, Action<Guid> onSuccess, MethodResultErrorDelegate onError)
         {
-            await App.User.ResetCredentialsAsync(unregisterPush: true);
-
-            App.User.Card = GetFormattedCard(card);
-            // The phone is normalized and a leading "+7" becomes "8" before it is stored and sent.
-            App.User.Phone = TextHelpers.ExtractPhone(phone).ToReadablePhone().Replace("+7", "8");
+            await StoreSmsCredentialsAsync(card, phone);
 
             VCodeSendSmsResult result = await Data.Repository.Patient.SendSmsCodeAsync(App.User.Card, App.User.Phone);
             if (result.MethodResult.IsSuccess)
                 onSuccess(result.SessionId);
             else
                 onError(result.MethodResult.ErrorCode, result.MethodResult.ErrorMessage);
+        }
+
+        /// <summary>
+        /// Resets the stored credentials and stores the card and phone of an SMS login.
+        /// </summary>
+        internal static async Task StoreSmsCredentialsAsync(string card, string phone)
+        {
+            await App.User.ResetCredentialsAsync(unregisterPush: true);
+
+            App.User.Card = GetFormattedCard(card);
+            // The phone is normalized and a leading "+7" becomes "8" before it is stored and sent.
+            App.User.Phone = TextHelpers.ExtractPhone(phone).ToReadablePhone().Replace("+7", "8");
         }
 
         public static async Task LoginVerifyPhoneAsync(Guid sessionId, int code, Action onSuccess, MethodResultErrorDelegate onError)

@@ -49,7 +49,7 @@ namespace Bririvo
         protected override void OnResume()
         {
             // OnResume can call this while an earlier call is still waiting on the server.
-            // _isInitialized is only set at the end, so both calls can run AppInit.
+            // _isInitialized is set before the first await, so only one call runs AppInit.
             TryInitAsync();
         }
 
@@ -88,6 +88,7 @@ namespace Bririvo
                 // An exception here is outside the try, so it escapes TryInitAsync rather than
                 // showing the error page.
                 var db = Db;
+                _isInitialized = true;
                 try
                 {
                     MainPage = new ContentPage { Content = new LoadingIndicator() };
@@ -101,13 +102,12 @@ namespace Bririvo
                         // overload returns void.
                         AppInit();
                     }
-                    // The flag is set only after initialization succeeds. After a failure, the
-                    // next OnResume tries again from the start, replacing the error page with a
-                    // loading indicator.
-                    _isInitialized = true;
                 }
                 catch (Exception)
                 {
+                    // The flag is cleared after a failure, so the next OnResume tries again from the
+                    // start, replacing the error page with a loading indicator.
+                    _isInitialized = false;
                     // MainPage is set on the main thread because the code after an await in the
                     // branded path may continue off the UI thread.
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
@@ -260,14 +260,15 @@ namespace Bririvo
             var logoTap = new TapGestureRecognizer();
             // Tapping the header logo seven or more times reloads the settings and rebuilds the
             // whole menu. The counter is never reset, so every tap after the seventh triggers
-            // another full reload. This is an async void handler, so an exception thrown by
-            // AppInit here is not caught by TryInitAsync's handler.
+            // another full reload. The reload goes through TryInitAsync, so a failure shows the
+            // error page.
             async void closeTapGestureRecognizerTapped(object sender, EventArgs e)
             {
                 logoTapCount++;
                 if (logoTapCount >= 7)
                 {
-                    await AppInit(appId);
+                    _isInitialized = false;
+                    await TryInitAsync();
                 }
             }
             logoTap.Tapped += closeTapGestureRecognizerTapped;

@@ -550,7 +550,10 @@ namespace Bririvo
                 return;
             try
             {
-                property = Color.FromHex(value);
+                // FromHex gives Color.Default for a string it cannot read.
+                var color = Color.FromHex(value);
+                if (!color.IsDefault)
+                    property = color;
             }
             catch
             {

@@ -35,6 +35,12 @@ namespace FFImageLoading.Work
             SuccessActions.Add(action);
             return this;
         }
+
+        /// <summary>Nothing is fetched here, so no download fails and the action is never called.</summary>
+        public TaskParameter Error(Action<Exception> action)
+        {
+            return this;
+        }
     }
 }
 

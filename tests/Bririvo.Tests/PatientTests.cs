@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using Xamarin.Forms;
@@ -25,6 +27,17 @@ namespace Bririvo.Tests
         {
             Patients.ByCard("54321-20").Password = "secret2";
             return Login("54321-20", "secret2");
+        }
+
+        /// <summary>A sensor that answers its type when the test says, and accepts every prompt.</summary>
+        private class LateSensor : IFingerprint
+        {
+            public readonly TaskCompletionSource<AuthenticationType> Type = new TaskCompletionSource<AuthenticationType>();
+
+            public Task<AuthenticationType> GetAuthenticationTypeAsync() => Type.Task;
+
+            public Task<FingerprintAuthenticationResult> AuthenticateAsync(string reason, CancellationToken cancellationToken = default) =>
+                Task.FromResult(new FingerprintAuthenticationResult { Status = FingerprintAuthenticationResultStatus.Succeeded });
         }
 
         private string SmsCodeStep(string phone)
@@ -59,11 +72,19 @@ namespace Bririvo.Tests
         [Fact]
         public void BiometryLoginAfterRestart()
         {
-            CrossFingerprint.Current = new FingerprintStandIn { Type = AuthenticationType.Fingerprint, Status = FingerprintAuthenticationResultStatus.Succeeded };
+            var sensor = new LateSensor();
+            CrossFingerprint.Current = sensor;
             try
             {
                 Start();
+                // The page takes the sensor's answer on the UI thread.
+                var uiThread = Thread.CurrentThread;
+                var offUiThread = false;
+                foreach (var label in Session.ShownPage.Descendants().OfType<Label>())
+                    label.PropertyChanged += (sender, e) => offUiThread |= e.PropertyName == nameof(Label.Text) && Thread.CurrentThread != uiThread;
+                sensor.Type.SetResult(AuthenticationType.Fingerprint);
                 Do("type 12345 = 12345", "type 19 = 19", "type Пароль = secret1", "toggle Использовать Touch ID при следующем входе", "tap Войти");
+                Assert.False(offUiThread);
                 var screen = Start();
                 Assert.Contains("== A12345-19 == [Выйти]", screen);
             }
@@ -98,11 +119,16 @@ namespace Bririvo.Tests
             Assert.Contains("Баланс\n1 500 ₽\n[Оплата]\n[История]", screen);
             Assert.Contains("!! История операций [Операции по лицевому счёту] [Онлайн-платежи]", Do("tap История"));
             Assert.Contains("== Онлайн-оплата ==", Do("answer Отмена", "tap Оплата"));
+            Do("type Сумма = 500", "type ФИО плательщика = Соколов Иван Петрович", "type Email = ivan@mail.ru", "tap Оплатить картой", "back");
             screen = Do("back", "tap Выйти");
             Assert.Contains("!! Выйти из личного кабинета?", screen);
             screen = Do("answer Выйти");
             Assert.Contains("Номер амбулаторной карты", screen);
             Assert.DoesNotContain("Выйти", screen);
+            // The next patient's payment form keeps nothing of the previous payer.
+            Patients.ByCard("54321-20").Password = "secret2";
+            screen = Do("type 12345 = 54321", "type 19 = 20", "type Пароль = secret2", "tap Войти", "tap Оплата", "tap Оплатить #2");
+            Assert.Contains("{ФИО плательщика} \n{Email для отправки чека} \n", screen);
         }
 
         [Fact]

@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
 using Xamarin.Forms;
 using Xunit;
 
@@ -26,6 +29,15 @@ namespace Bririvo.Tests
             Assert.Contains("# Онлайн сервисы медицинского центра", menu);
             Assert.Equal(Color.FromHex("#B71C1C"), Styles.Colors.NavbarBackground);
             Assert.Contains("Диагностика и лечение болезней сердца", Do("tap Кардиологическое отделение"));
+
+            // Seven taps on the menu's header reload the settings. The first reload serves the cached copy
+            // (kept a second) and fetches settings that have lost the app's name; the next one shows the error page.
+            Patients.Data.ThemeApps.Single().Settings = JsonDocument.Parse("{}").RootElement;
+            Thread.Sleep(1100);
+            Do("menu", "tap image", "tap image", "tap image", "tap image", "tap image", "tap image", "tap image");
+            var screen = Do("menu", "tap image", "tap image", "tap image", "tap image", "tap image", "tap image", "tap image");
+            Assert.Contains("Не удалось загрузить данные. Попробуйте перезапустить приложение.", screen);
+            Assert.DoesNotContain("error:", screen);
         }
 
         [Fact]

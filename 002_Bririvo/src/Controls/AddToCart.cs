@@ -51,7 +51,7 @@ namespace Bririvo.Controls
 				_employeeSchedules = await GetListByEmployee(_employee.Id, false);
 				// With no slots and no consultation option, the view stays empty and no button is
 				// built.
-				if (!_employee.IsConsult && !_employeeSchedules.Data.Any()) return;
+				if (!_employee.IsConsult && _employeeSchedules?.Data?.Any() != true) return;
 				if ((_employeeSchedules != null) && (_employeeSchedules.Data != null) && _employeeSchedules.Data.Any())
 				{
 					// Slots starting within the next two hours are skipped; e.g. at 10:00 the
@@ -63,7 +63,7 @@ namespace Bririvo.Controls
 			{
 				_isInCart = _cartItems.Any(o => (o.Id == _diagnostic.Id) && (o.Type == "Diagnostic"));
 				_diagnosticSchedules = await GetListByDiagnostic(_diagnostic.Id, false);
-				if (!_diagnostic.IsConsult && !_diagnosticSchedules.Data.Any()) return;
+				if (!_diagnostic.IsConsult && _diagnosticSchedules?.Data?.Any() != true) return;
 				if ((_diagnosticSchedules != null) && (_diagnosticSchedules.Data != null) && _diagnosticSchedules.Data.Any())
 				{
 					_nearestDiagnosticSchedule = _diagnosticSchedules.Data.Where(o => o.IsAvailable && o.From > DateTime.Now.AddHours(2)).OrderBy(o => o.From).FirstOrDefault();

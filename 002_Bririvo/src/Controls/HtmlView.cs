@@ -38,9 +38,11 @@ namespace Bririvo.Controls
 					var filePath = await ImageService.Instance.Config.DiskCache.GetFilePathAsync(fileKey);
 					var uri = $"file://{filePath}";
 					SetHtml(title, subtitle, body, uri, removeLinks);
-				});
+				})
+				.Error(exception => SetHtml(title, subtitle, body, imageUrl, removeLinks));
 
-			// If preloading throws synchronously, the page falls back to the remote image URL.
+			// If preloading throws synchronously or the download fails, the page falls back to the
+			// remote image URL.
 			try {
 				imagePath.Preload();
 			} catch (Exception) {

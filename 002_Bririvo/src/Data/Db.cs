@@ -219,6 +219,7 @@ namespace Bririvo.Data
 			var db = new SQLiteConnection(_path, true);
 			db.CreateTable<CacheObject>();
 			db.CreateTable<CartItem>();
+			db.Dispose();
 		}
 	}
 }

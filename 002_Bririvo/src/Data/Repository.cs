@@ -1735,7 +1735,7 @@ namespace Bririvo.Data
             {
                 var result =
                     await GetFromBestSourceAsync<List<EmployeeSchedule>>(
-                        "/Schedules/GetListByDepartmentSection?employeeId=" + sectionId,
+                        "/Schedules/GetListByDepartmentSection?sectionId=" + sectionId,
                         refreshData,
                         TimeSpan.FromMinutes(5),
                         CacheExpirationAction.StartRefreshOnly,

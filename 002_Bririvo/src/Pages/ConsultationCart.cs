@@ -151,8 +151,8 @@ namespace Bririvo.Pages
                                 // of any item, in whichever order the two were chosen. The item's
                                 // own selected slot is matched too, but the IsLocked setter ignores
                                 // it while it is selected.
-                                if (time.IsAvailable && time.FromTime < selectedItem.ToTime && time.ToTime > selectedItem.FromTime ||
-                                    time.ToTime > selectedItem.FromTime && time.ToTime <= selectedItem.ToTime)
+                                if (time.IsAvailable && (time.FromTime < selectedItem.ToTime && time.ToTime > selectedItem.FromTime ||
+                                    time.ToTime > selectedItem.FromTime && time.ToTime <= selectedItem.ToTime))
                                 {
                                     time.IsLocked = true;
                                 }

@@ -129,7 +129,11 @@ namespace Bririvo.Pages
 
 		public async Task SelectMenuItemAsync(MenuItemType itemType)
 		{
-			await SelectMenuItemAsync(GetMenuItem(itemType));
+			var item = GetMenuItem(itemType);
+			if (item != null)
+			{
+				await SelectMenuItemAsync(item);
+			}
 		}
 
 		/// <summary>

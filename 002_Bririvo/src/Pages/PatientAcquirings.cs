@@ -132,6 +132,7 @@ namespace Bririvo.Pages
 				
 				stateLabel.SetBinding(Label.TextProperty, new Binding("StateText"));
 				stateLabel.SetBinding(Label.TextColorProperty, new Binding("State", converter: new StateColorConverter()));
+				stateLabel.SetBinding(IsVisibleProperty, new Binding("State", converter: new StateVisibleConverter()));
 
 				var iconImg = new Image
 				{

@@ -554,7 +554,7 @@ namespace Bririvo.Pages
                 {
                     await LoginWithBiometryAsync();
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
 
             // Проверяем номер карты и, если пациент его вводил ранее, то показываем поле ввода пароля.
             CheckCardNumberAsync();

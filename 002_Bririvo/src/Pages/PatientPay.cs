@@ -125,7 +125,8 @@ namespace Bririvo.Pages
             this._amountEntry.TextChanged += async (sender, e) =>
             {
                 if (string.IsNullOrEmpty(e.NewTextValue)) return;
-                var newVal = e.NewTextValue;
+                // A period typed as the decimal separator becomes the comma.
+                var newVal = e.NewTextValue.Replace('.', ',');
                 // Keeps at most two digits after the comma by dropping the last typed character.
                 // For example, "12,345" becomes "12,34".
                 if (newVal.Contains(",") && newVal.Length - newVal.IndexOf(",", StringComparison.Ordinal) > 3)
@@ -265,6 +266,7 @@ namespace Bririvo.Pages
             var isDeposit = this._contract.Data.Type == "DEPOSIT";
             this._formTitleLabel.Text = isDeposit ? FORM_TITLE_DEPOSIT : "Онлайн-оплата";
             this._formLayout.IsVisible = isDeposit;
+            this._cancelButton.IsVisible = false;
 
             this.ClearForm();
 

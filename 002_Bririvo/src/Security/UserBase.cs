@@ -206,6 +206,8 @@ namespace Bririvo.Security
             FirstName = null;
             MiddleName = null;
             Phone = null;
+            Email = null;
+            Payer = null;
             Pin = null;
             // Biometry and demo mode live only in memory here, so they are reset directly.
             IsBiometryAllowed = false;

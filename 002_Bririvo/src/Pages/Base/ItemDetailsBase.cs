@@ -104,7 +104,7 @@ namespace Bririvo.Pages.Base
 
         protected virtual MenuList GetMenu(Page page)
         {
-            return null;
+            return new MenuList(page);
         }
 
         protected virtual List<Button> GetActionButtons()
@@ -155,8 +155,7 @@ namespace Bririvo.Pages.Base
             };
             var menuPage = new ContentPage() { Title = title };
             // The menu page is created first so GetMenu can build entries that refer to it. The
-            // base GetMenu returns null, so the menu.Items accesses below assume a subclass
-            // override.
+            // base GetMenu returns an empty menu, which gives no menu button.
             var menu = GetMenu(menuPage);
             menuPage.Content = new StackLayout()
             {

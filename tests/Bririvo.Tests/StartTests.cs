@@ -34,8 +34,9 @@ namespace Bririvo.Tests
             // (kept a second) and fetches settings that have lost the app's name; the next one shows the error page.
             Patients.Data.ThemeApps.Single().Settings = JsonDocument.Parse("{}").RootElement;
             Thread.Sleep(1100);
-            Do("menu", "tap image", "tap image", "tap image", "tap image", "tap image", "tap image", "tap image");
-            var screen = Do("menu", "tap image", "tap image", "tap image", "tap image", "tap image", "tap image", "tap image");
+            var reload = new[] { "menu" }.Concat(Enumerable.Repeat("tap image", 7)).ToArray();
+            Do(reload);
+            var screen = Do(reload);
             Assert.Contains("Не удалось загрузить данные. Попробуйте перезапустить приложение.", screen);
             Assert.DoesNotContain("error:", screen);
         }

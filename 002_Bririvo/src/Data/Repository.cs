@@ -71,8 +71,7 @@ namespace Bririvo.Data
                 // "+" and "/" into "%2F", so an id "a b/c" is sent as "a+b%2Fc".
                 query.HttpHeaderParams.Add("epuid", WebUtility.UrlEncode(App.User.PatientEncUid));
             }
-            var result = await DataProxy.GetDataObjectFromBestSourceAsync(query);
-            return result;
+            return await DataProxy.GetDataObjectFromBestSourceAsync(query);
         }
 
         /// <summary>
@@ -89,8 +88,7 @@ namespace Bririvo.Data
                 // logged in, and its value is URL-encoded.
                 httpHeaderParams.Add("epuid", WebUtility.UrlEncode(App.User.PatientEncUid));
             }
-            var result = await Http.GetJsonAsync<T>(GetUri(url), httpHeaderParams, showMessages);
-            return result;
+            return await Http.GetJsonAsync<T>(GetUri(url), httpHeaderParams, showMessages);
         }
 
         /// <summary>
@@ -107,8 +105,7 @@ namespace Bririvo.Data
                 // identity headers as a GET.
                 httpHeaderParams.Add("epuid", WebUtility.UrlEncode(App.User.PatientEncUid));
             }
-            var result = await Http.PostJsonAsync<T>(GetUri(url), content, httpHeaderParams, showMessages);
-            return result;
+            return await Http.PostJsonAsync<T>(GetUri(url), content, httpHeaderParams, showMessages);
         }
 
 
@@ -153,8 +150,7 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("AllowImplicitPatientId", "True"),
                 });
 
-                var result = await PostAsync<CreateOrderResult>("/Acquiring/CreateOrder", content, true);
-                return result;
+                return await PostAsync<CreateOrderResult>("/Acquiring/CreateOrder", content, true);
             }
 
             /// <summary>
@@ -180,8 +176,7 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("AllowImplicitPatientId", "True"),
                 });
 
-                var result = await PostAsync<CompleteOrderResult>("/Acquiring/AppleCompleteOrder", content, true);
-                return result;
+                return await PostAsync<CompleteOrderResult>("/Acquiring/AppleCompleteOrder", content, true);
             }
 
             public static async Task<DataContainer<OrderState>> GetOrderState(Guid orderId,
@@ -192,8 +187,7 @@ namespace Bririvo.Data
                 // This loader takes no refreshData parameter. It always asks for fresh data, with
                 // a one-second lifetime and StartRefreshOnly. The download and cache callbacks are
                 // still passed through, so callers polling an order can watch progress.
-                var result =
-                    await GetFromBestSourceAsync<OrderState>(
+                return await GetFromBestSourceAsync<OrderState>(
                         "/Acquiring/GetOrderState?orderId=" + orderId.ToString(),
                         true,
                         TimeSpan.FromSeconds(1),
@@ -201,8 +195,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -220,8 +212,7 @@ namespace Bririvo.Data
                 // "/Articles/GetText?articleId=5&width=320&height=240&exactSize=True". Ints are
                 // concatenated in their default form, and exactSize as "True" or "False".
                 // Different sizes give different URLs.
-                var result =
-                    await GetFromBestSourceAsync<Article>(
+                return await GetFromBestSourceAsync<Article>(
                         "/Articles/GetText?articleId=" + articleId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -229,8 +220,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -242,8 +231,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Image>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Image>>(
+                return await GetFromBestSourceAsync<List<Image>>(
                         "/Articles/GetImages?articleId=" + articleId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -251,8 +239,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -284,8 +270,7 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("DiagnosticDates", diagnosticDates != null ? string.Join(",", diagnosticDates) : null),
                 });
 
-                var result = await PostAsync<ConsultationResult>("/Consultation/Add", content, true);
-                return result;
+                return await PostAsync<ConsultationResult>("/Consultation/Add", content, true);
             }
 
             /// <summary>
@@ -305,8 +290,7 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("DiagnosticDates", diagnosticDates != null ? string.Join(",", diagnosticDates) : null),
                 });
 
-                var result = await PostAsync<ConsultationResult>("/Consultation/Update", content, true);
-                return result;
+                return await PostAsync<ConsultationResult>("/Consultation/Update", content, true);
             }
 
             /// <summary>
@@ -321,8 +305,7 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("Code", code.ToString())
                 });
 
-                var result = await PostAsync<ConsultationResult>("/Consultation/VerifyCode", content, true);
-                return result;
+                return await PostAsync<ConsultationResult>("/Consultation/VerifyCode", content, true);
             }
         }
 
@@ -337,8 +320,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<Department>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<Department>(
+                return await GetFromBestSourceAsync<Department>(
                         "/Departments/GetDetails?departmentId=" + departmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -346,8 +328,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -358,8 +338,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<DepartmentSection>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<DepartmentSection>(
+                return await GetFromBestSourceAsync<DepartmentSection>(
                         "/Departments/GetSectionDetails?sectionId=" + sectionId,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -367,8 +346,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Department>>> GetList(int width, int height, bool exactSize, bool refreshData,
@@ -376,8 +353,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Department>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Department>>(
+                return await GetFromBestSourceAsync<List<Department>>(
                         "/Departments/GetList?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -385,8 +361,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Image>>> GetImages(int departmentId, int width, int height, bool exactSize, bool refreshData,
@@ -394,8 +368,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Image>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Image>>(
+                return await GetFromBestSourceAsync<List<Image>>(
                         "/Departments/GetImages?departmentId=" + departmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -403,8 +376,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<DepartmentSection>>> GetSections(int departmentId, bool refreshData,
@@ -412,8 +383,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<DepartmentSection>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<DepartmentSection>>(
+                return await GetFromBestSourceAsync<List<DepartmentSection>>(
                         "/Departments/GetSections?departmentId=" + departmentId,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -421,8 +391,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -433,8 +401,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<DepartmentSection>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<DepartmentSection>>(
+                return await GetFromBestSourceAsync<List<DepartmentSection>>(
                         "/Departments/GetSectionsPoly",
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -442,8 +409,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -457,8 +422,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<Diagnostic>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<Diagnostic>(
+                return await GetFromBestSourceAsync<Diagnostic>(
                         "/Diagnostics/GetDetails?diagnosticId=" + diagnosticId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -466,8 +430,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -479,8 +441,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Diagnostic>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Diagnostic>>(
+                return await GetFromBestSourceAsync<List<Diagnostic>>(
                         "/Diagnostics/GetList?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -488,8 +449,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -500,8 +459,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Diagnostic>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Diagnostic>>(
+                return await GetFromBestSourceAsync<List<Diagnostic>>(
                         "/Diagnostics/GetListConsult?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -509,8 +467,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Diagnostic>>> GetListByDepartment(int departmentId, int width, int height, bool exactSize, bool refreshData,
@@ -518,8 +474,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Diagnostic>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Diagnostic>>(
+                return await GetFromBestSourceAsync<List<Diagnostic>>(
                         "/Diagnostics/GetListByDepartment?departmentId=" + departmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -527,8 +482,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Diagnostic>>> GetListByDepartmentSection(int sectionId, int width, int height, bool exactSize, bool refreshData,
@@ -536,8 +489,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Diagnostic>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Diagnostic>>(
+                return await GetFromBestSourceAsync<List<Diagnostic>>(
                         "/Diagnostics/GetListByDepartmentSection?sectionId=" + sectionId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -545,8 +497,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Diagnostic>>> GetListByDisease(int diseaseId, int width, int height, bool exactSize, bool refreshData,
@@ -554,8 +504,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Diagnostic>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Diagnostic>>(
+                return await GetFromBestSourceAsync<List<Diagnostic>>(
                         "/Diagnostics/GetListByDisease?diseaseId=" + diseaseId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -563,8 +512,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Diagnostic>>> GetListByEquipment(int equipmentId, int width, int height, bool exactSize, bool refreshData,
@@ -572,8 +519,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Diagnostic>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Diagnostic>>(
+                return await GetFromBestSourceAsync<List<Diagnostic>>(
                         "/Diagnostics/GetListByEquipment?equipmentId=" + equipmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -581,8 +527,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -594,8 +538,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Diagnostic>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Diagnostic>>(
+                return await GetFromBestSourceAsync<List<Diagnostic>>(
                         "/Diagnostics/GetListByThemeApp?appId=" + appId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -603,8 +546,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Image>>> GetImages(int diagnosticId, int width, int height, bool exactSize, bool refreshData,
@@ -612,8 +553,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Image>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Image>>(
+                return await GetFromBestSourceAsync<List<Image>>(
                         "/Diagnostics/GetImages?diagnosticId=" + diagnosticId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -621,8 +561,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -641,8 +579,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<Disease>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<Disease>(
+                return await GetFromBestSourceAsync<Disease>(
                         "/Diseases/GetDetails?diseaseId=" + diseaseId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -650,8 +587,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Disease>>> GetList(int width, int height, bool exactSize, bool refreshData,
@@ -659,8 +594,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Disease>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Disease>>(
+                return await GetFromBestSourceAsync<List<Disease>>(
                         "/Diseases/GetList?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -668,8 +602,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Disease>>> GetListByDepartment(int departmentId, int width, int height, bool exactSize, bool refreshData,
@@ -677,8 +609,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Disease>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Disease>>(
+                return await GetFromBestSourceAsync<List<Disease>>(
                         "/Diseases/GetListByDepartment?departmentId=" + departmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -686,8 +617,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Disease>>> GetListByDepartmentSection(int sectionId, int width, int height, bool exactSize, bool refreshData,
@@ -695,8 +624,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Disease>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Disease>>(
+                return await GetFromBestSourceAsync<List<Disease>>(
                         "/Diseases/GetListByDepartmentSection?sectionId=" + sectionId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -704,8 +632,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Disease>>> GetListByDiagnostic(int diagnosticId, int width, int height, bool exactSize, bool refreshData,
@@ -713,8 +639,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Disease>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Disease>>(
+                return await GetFromBestSourceAsync<List<Disease>>(
                         "/Diseases/GetListByDiagnostic?diagnosticId=" + diagnosticId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -722,8 +647,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Disease>>> GetListByOperation(int operationId, int width, int height, bool exactSize, bool refreshData,
@@ -731,8 +654,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Disease>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Disease>>(
+                return await GetFromBestSourceAsync<List<Disease>>(
                         "/Diseases/GetListByOperation?operationId=" + operationId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -740,8 +662,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Disease>>> GetListByTherapy(int therapyId, int width, int height, bool exactSize, bool refreshData,
@@ -749,8 +669,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Disease>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Disease>>(
+                return await GetFromBestSourceAsync<List<Disease>>(
                         "/Diseases/GetListByTherapy?therapyId=" + therapyId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -758,8 +677,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -771,8 +688,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Disease>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Disease>>(
+                return await GetFromBestSourceAsync<List<Disease>>(
                         "/Diseases/GetListByThemeApp?appId=" + appId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -780,8 +696,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Image>>> GetImages(int diseaseId, int width, int height, bool exactSize, bool refreshData,
@@ -789,8 +703,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Image>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Image>>(
+                return await GetFromBestSourceAsync<List<Image>>(
                         "/Diseases/GetImages?diseaseId=" + diseaseId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -798,8 +711,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -818,8 +729,7 @@ namespace Bririvo.Data
 				Action onDownloadEnded = null,
 				DataQuery<Employee>.CacheRefreshedDelegate onCacheRefreshed = null)
 			{
-				var result =
-					await GetFromBestSourceAsync<Employee>(
+				return await GetFromBestSourceAsync<Employee>(
 						"/Employees/GetBasicDataByUid?employeeUid=" + employeeUid + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
 						refreshData,
 						TimeSpan.FromDays(7),
@@ -827,8 +737,6 @@ namespace Bririvo.Data
 						onDownloadStarted,
 						onDownloadEnded,
 						onCacheRefreshed);
-
-				return result;
 			}
 
 			public static async Task<DataContainer<Employee>> GetDetails(int employeeId, int width, int height, bool exactSize, bool refreshData,
@@ -836,8 +744,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<Employee>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<Employee>(
+                return await GetFromBestSourceAsync<Employee>(
                         "/Employees/GetDetails?employeeId=" + employeeId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -845,8 +752,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -857,8 +762,7 @@ namespace Bririvo.Data
 				Action onDownloadEnded = null,
 				DataQuery<List<Employee>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Employee>>(
+                return await GetFromBestSourceAsync<List<Employee>>(
                         "/Employees/GetListBySpecializationUid?specializationUid=" + specializationUid + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -866,8 +770,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Employee>>> GetListBySpecialization(int specializationId, int width, int height, bool exactSize, bool refreshData,
@@ -875,8 +777,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Employee>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Employee>>(
+                return await GetFromBestSourceAsync<List<Employee>>(
                         "/Employees/GetListBySpecialization?specializationId=" + specializationId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -884,8 +785,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Employee>>> GetListByDepartment(int departmentId, int width, int height, bool exactSize, bool refreshData,
@@ -893,8 +792,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Employee>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Employee>>(
+                return await GetFromBestSourceAsync<List<Employee>>(
                         "/Employees/GetListByDepartment?departmentId=" + departmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -902,8 +800,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Employee>>> GetListByDepartmentSection(int sectionId, int width, int height, bool exactSize, bool refreshData,
@@ -911,8 +807,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Employee>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Employee>>(
+                return await GetFromBestSourceAsync<List<Employee>>(
                         "/Employees/GetListByDepartmentSection?sectionId=" + sectionId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -920,8 +815,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Employee>>> GetListByOperation(int operationId, int width, int height, bool exactSize, bool refreshData,
@@ -929,8 +822,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Employee>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Employee>>(
+                return await GetFromBestSourceAsync<List<Employee>>(
                         "/Employees/GetListByOperation?operationId=" + operationId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -938,8 +830,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Employee>>> GetList(int width, int height, bool exactSize, bool refreshData,
@@ -947,8 +837,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Employee>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Employee>>(
+                return await GetFromBestSourceAsync<List<Employee>>(
                         "/Employees/GetList?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -956,8 +845,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -968,8 +855,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Employee>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Employee>>(
+                return await GetFromBestSourceAsync<List<Employee>>(
                         "/Employees/GetListAdministration?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -977,8 +863,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Image>>> GetImages(int employeeId, int width, int height, bool exactSize, bool refreshData,
@@ -986,8 +870,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Image>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Image>>(
+                return await GetFromBestSourceAsync<List<Image>>(
                         "/Employees/GetImages?employeeId=" + employeeId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -995,8 +878,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -1011,8 +892,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<Equipment>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<Equipment>(
+                return await GetFromBestSourceAsync<Equipment>(
                         "/Equipments/GetDetails?equipmentId=" + equipmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -1020,8 +900,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Equipment>>> GetList(int width, int height, bool exactSize, bool refreshData,
@@ -1029,8 +907,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Equipment>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Equipment>>(
+                return await GetFromBestSourceAsync<List<Equipment>>(
                         "/Equipments/GetList?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -1038,8 +915,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Equipment>>> GetListByDepartment(int departmentId, int width, int height, bool exactSize, bool refreshData,
@@ -1047,8 +922,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Equipment>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Equipment>>(
+                return await GetFromBestSourceAsync<List<Equipment>>(
                         "/Equipments/GetListByDepartment?departmentId=" + departmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1056,8 +930,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Equipment>>> GetListByDiagnostic(int diagnosticId, int width, int height, bool exactSize, bool refreshData,
@@ -1065,8 +937,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Equipment>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Equipment>>(
+                return await GetFromBestSourceAsync<List<Equipment>>(
                         "/Equipments/GetListByDiagnostic?diagnosticId=" + diagnosticId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1074,8 +945,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Equipment>>> GetListByOperation(int operationId, int width, int height, bool exactSize, bool refreshData,
@@ -1083,8 +952,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Equipment>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Equipment>>(
+                return await GetFromBestSourceAsync<List<Equipment>>(
                         "/Equipments/GetListByOperation?operationId=" + operationId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1092,8 +960,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Equipment>>> GetListByTherapy(int therapyId, int width, int height, bool exactSize, bool refreshData,
@@ -1101,8 +967,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Equipment>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Equipment>>(
+                return await GetFromBestSourceAsync<List<Equipment>>(
                         "/Equipments/GetListByTherapy?therapyId=" + therapyId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1110,8 +975,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Image>>> GetImages(int equipmentId, int width, int height, bool exactSize, bool refreshData,
@@ -1119,8 +982,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Image>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Image>>(
+                return await GetFromBestSourceAsync<List<Image>>(
                         "/Equipments/GetImages?equipmentId=" + equipmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -1128,8 +990,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -1144,8 +1004,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<Operation>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<Operation>(
+                return await GetFromBestSourceAsync<Operation>(
                         "/Operations/GetDetails?operationId=" + operationId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -1153,8 +1012,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Operation>>> GetList(int width, int height, bool exactSize, bool refreshData,
@@ -1162,8 +1019,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Operation>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Operation>>(
+                return await GetFromBestSourceAsync<List<Operation>>(
                         "/Operations/GetList?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1171,8 +1027,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Operation>>> GetListByDepartment(int departmentId, int width, int height, bool exactSize, bool refreshData,
@@ -1180,8 +1034,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Operation>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Operation>>(
+                return await GetFromBestSourceAsync<List<Operation>>(
                         "/Operations/GetListByDepartment?departmentId=" + departmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1189,8 +1042,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Operation>>> GetListByDepartmentSection(int sectionId, int width, int height, bool exactSize, bool refreshData,
@@ -1198,8 +1049,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Operation>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Operation>>(
+                return await GetFromBestSourceAsync<List<Operation>>(
                         "/Operations/GetListByDepartmentSection?sectionId=" + sectionId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1207,8 +1057,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Operation>>> GetListByDisease(int diseaseId, int width, int height, bool exactSize, bool refreshData,
@@ -1216,8 +1064,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Operation>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Operation>>(
+                return await GetFromBestSourceAsync<List<Operation>>(
                         "/Operations/GetListByDisease?diseaseId=" + diseaseId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1225,8 +1072,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Operation>>> GetListByEmployee(int employeeId, int width, int height, bool exactSize, bool refreshData,
@@ -1234,8 +1079,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Operation>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Operation>>(
+                return await GetFromBestSourceAsync<List<Operation>>(
                         "/Operations/GetListByEmployee?employeeId=" + employeeId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1243,8 +1087,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Operation>>> GetListByEquipment(int equipmentId, int width, int height, bool exactSize, bool refreshData,
@@ -1252,8 +1094,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Operation>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Operation>>(
+                return await GetFromBestSourceAsync<List<Operation>>(
                         "/Operations/GetListByEquipment?equipmentId=" + equipmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1261,8 +1102,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -1274,8 +1113,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Operation>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Operation>>(
+                return await GetFromBestSourceAsync<List<Operation>>(
                         "/Operations/GetListByThemeApp?appId=" + appId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1283,8 +1121,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Image>>> GetImages(int operationId, int width, int height, bool exactSize, bool refreshData,
@@ -1292,8 +1128,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Image>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Image>>(
+                return await GetFromBestSourceAsync<List<Image>>(
                         "/Operations/GetImages?operationId=" + operationId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -1301,8 +1136,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -1326,8 +1159,7 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("Phone", phone)
                 });
 
-                var result = await PostAsync<VCodeSendSmsResult>("/Patient/SendSmsCode", content, true);
-                return result;
+                return await PostAsync<VCodeSendSmsResult>("/Patient/SendSmsCode", content, true);
             }
 
             public static async Task<VCodeVerifyResult> VerifyPhoneAsync(Guid sessionId, int code)
@@ -1338,8 +1170,7 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("Code", code.ToString())
                 });
 
-                var result = await PostAsync<VCodeVerifyResult>("/Patient/VerifyPhone", content, true);
-                return result;
+                return await PostAsync<VCodeVerifyResult>("/Patient/VerifyPhone", content, true);
             }
 
             /// <summary>
@@ -1354,8 +1185,7 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("Password", password)
                 });
 
-                var result = await PostAsync<PatientVerifyPasswordResult>("/Patient/VerifyPassword", content, true);
-                return result;
+                return await PostAsync<PatientVerifyPasswordResult>("/Patient/VerifyPassword", content, true);
             }
 
             /// <summary>
@@ -1370,16 +1200,14 @@ namespace Bririvo.Data
                     new KeyValuePair<string, string>("Password", password)
                 });
 
-                var result = await PostAsync<MethodResult>("/Patient/CreateOrUpdatePassword", content, true);
-                return result;
+                return await PostAsync<MethodResult>("/Patient/CreateOrUpdatePassword", content, true);
             }
 
             public static async Task<bool?> GetIsPasswordAvailableAsync(string card)
             {
                 // This is the only request in this class made with showMessages set to false. The
                 // return type is bool?, so callers get a third value besides true and false.
-                var result = await GetAsync<bool?>("/Patient/GetIsPasswordAvailable?card=" + card, false);
-                return result;
+                return await GetAsync<bool?>("/Patient/GetIsPasswordAvailable?card=" + card, false);
             }
 
             public static async Task<DataContainer<List<PatientConsultation>>> GetConsultations(bool refreshData,
@@ -1391,8 +1219,7 @@ namespace Bririvo.Data
                 // "/Patient/GetConsultations". App.User is read here with no login check, unlike
                 // in the header code. It must therefore be set before any Patient record loader
                 // runs.
-                var result =
-                    await GetFromBestSourceAsync<List<PatientConsultation>>(
+                return await GetFromBestSourceAsync<List<PatientConsultation>>(
                         "/Patient/GetConsultations" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(2),
@@ -1400,8 +1227,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -1413,8 +1238,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientEmployeeSchedule>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientEmployeeSchedule>>(
+                return await GetFromBestSourceAsync<List<PatientEmployeeSchedule>>(
                         "/Patient/GetEmployeeSchedules" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(2),
@@ -1422,8 +1246,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -1434,8 +1256,7 @@ namespace Bririvo.Data
                Action onDownloadEnded = null,
                DataQuery<List<PatientDiagnosticSchedule>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientDiagnosticSchedule>>(
+                return await GetFromBestSourceAsync<List<PatientDiagnosticSchedule>>(
                         "/Patient/GetDiagnosticSchedules" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(2),
@@ -1443,8 +1264,6 @@ namespace Bririvo.Data
                         onDownloadStarted, 
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<MethodResult> RemoveSchedule(Guid scheduleId)
@@ -1453,8 +1272,7 @@ namespace Bririvo.Data
                 // The loaders start their query with "?" instead. This call goes through GetAsync,
                 // so it bypasses the local cache layer the loaders use. It also passes
                 // showMessages as true.
-                var result = await GetAsync<MethodResult>("/Patient/RemoveSchedule?scheduleId=" + scheduleId + (App.User.IsDemoMode ? "&mode=demo" : null), true);
-                return result;
+                return await GetAsync<MethodResult>("/Patient/RemoveSchedule?scheduleId=" + scheduleId + (App.User.IsDemoMode ? "&mode=demo" : null), true);
             }
 
             /// <summary>
@@ -1466,8 +1284,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientEndoscopyStudy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientEndoscopyStudy>>(
+                return await GetFromBestSourceAsync<List<PatientEndoscopyStudy>>(
                         "/Patient/GetEndoscopyStudies" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(2),
@@ -1475,8 +1292,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<PatientHistologyStudy>>> GetHistologyStudies(bool refreshData,
@@ -1484,8 +1299,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientHistologyStudy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientHistologyStudy>>(
+                return await GetFromBestSourceAsync<List<PatientHistologyStudy>>(
                         "/Patient/GetHistologyStudies" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(2),
@@ -1493,8 +1307,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<PatientLabAnalyse>>> GetLabAnalysis(bool refreshData,
@@ -1502,8 +1314,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientLabAnalyse>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientLabAnalyse>>(
+                return await GetFromBestSourceAsync<List<PatientLabAnalyse>>(
                         "/Patient/GetLabAnalysis" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(2),
@@ -1511,8 +1322,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<PatientRayStudy>>> GetRayStudies(bool refreshData,
@@ -1520,8 +1329,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientRayStudy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientRayStudy>>(
+                return await GetFromBestSourceAsync<List<PatientRayStudy>>(
                         "/Patient/GetRayStudies" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(2),
@@ -1529,8 +1337,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<PatientFuncStudy>>> GetFuncStudies(bool refreshData,
@@ -1538,8 +1344,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientFuncStudy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientFuncStudy>>(
+                return await GetFromBestSourceAsync<List<PatientFuncStudy>>(
                         "/Patient/GetFuncStudies" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(2),
@@ -1547,8 +1352,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
             
             /// <summary>
@@ -1559,8 +1362,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientPrescription>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientPrescription>>(
+                return await GetFromBestSourceAsync<List<PatientPrescription>>(
                         "/Patient/GetPrescriptions" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromHours(1),
@@ -1568,8 +1370,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
             
             /// <summary>
@@ -1580,8 +1380,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<PatientContract>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<PatientContract>(
+                return await GetFromBestSourceAsync<PatientContract>(
                         "/Patient/GetContract" + (App.User.IsDemoMode ? "?mode=demo" : null),
                         refreshData,
                         TimeSpan.FromMinutes(5),
@@ -1589,8 +1388,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
             
             /// <summary>
@@ -1602,8 +1399,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientPayment>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<PatientPayment>>(
+                return await GetFromBestSourceAsync<List<PatientPayment>>(
                         "/Patient/GetPayments" + (App.User.IsDemoMode ? "?mode=demo" : null),
 			            refreshData,
                         TimeSpan.FromMinutes(20),
@@ -1611,8 +1407,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -1670,7 +1464,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<PatientOrder>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result = await GetFromBestSourceAsync<List<PatientOrder>>(
+                return await GetFromBestSourceAsync<List<PatientOrder>>(
                     "/Patient/GetOrders" + (App.User.IsDemoMode ? "?mode=demo" : null),
                     refreshData,
                     TimeSpan.FromSeconds(1),
@@ -1678,8 +1472,6 @@ namespace Bririvo.Data
                     onDownloadStarted,
                     onDownloadEnded,
                     onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -1697,8 +1489,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<EmployeeSchedule>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<EmployeeSchedule>>(
+                return await GetFromBestSourceAsync<List<EmployeeSchedule>>(
                         "/Schedules/GetListByEmployee?employeeId=" + employeeId,
                         refreshData,
                         TimeSpan.FromMinutes(5),
@@ -1706,8 +1497,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<EmployeeSchedule>>> GetListByEmployees(IEnumerable<int> employeeIds, bool refreshData,
@@ -1715,8 +1504,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<EmployeeSchedule>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<EmployeeSchedule>>(
+                return await GetFromBestSourceAsync<List<EmployeeSchedule>>(
                         "/Schedules/GetListByEmployees?employeeIds=" + String.Join(",", employeeIds),
                         refreshData,
                         TimeSpan.FromMinutes(5),
@@ -1724,8 +1512,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<EmployeeSchedule>>> GetListByDepartmentSection(int sectionId, bool refreshData,
@@ -1733,8 +1519,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<EmployeeSchedule>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<EmployeeSchedule>>(
+                return await GetFromBestSourceAsync<List<EmployeeSchedule>>(
                         "/Schedules/GetListByDepartmentSection?sectionId=" + sectionId,
                         refreshData,
                         TimeSpan.FromMinutes(5),
@@ -1742,8 +1527,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -1754,8 +1537,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<DiagnosticSchedule>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<DiagnosticSchedule>>(
+                return await GetFromBestSourceAsync<List<DiagnosticSchedule>>(
                         "/Schedules/GetListByDiagnostic?diagnosticId=" + diagnosticId,
                         refreshData,
                         TimeSpan.FromMinutes(5),
@@ -1763,8 +1545,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<DiagnosticSchedule>>> GetListByDiagnostics(IEnumerable<int> diagnosticIds, bool refreshData,
@@ -1772,8 +1552,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<DiagnosticSchedule>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<DiagnosticSchedule>>(
+                return await GetFromBestSourceAsync<List<DiagnosticSchedule>>(
                         "/Schedules/GetListByDiagnostics?diagnosticIds=" + String.Join(",", diagnosticIds),
                         refreshData,
                         TimeSpan.FromMinutes(5),
@@ -1781,8 +1560,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -1800,8 +1577,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<Settings>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<Settings>(
+                return await GetFromBestSourceAsync<Settings>(
                         "/ThemeApp/GetAppSettings?appId=" + appId,
                         refreshData,
                         TimeSpan.FromSeconds(1),
@@ -1809,8 +1585,6 @@ namespace Bririvo.Data
                         onDownloadStarted, 
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -1824,8 +1598,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<Therapy>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<Therapy>(
+                return await GetFromBestSourceAsync<Therapy>(
                         "/Therapies/GetDetails?therapyId=" + therapyId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -1833,8 +1606,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Therapy>>> GetList(int width, int height, bool exactSize, bool refreshData,
@@ -1842,8 +1613,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Therapy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Therapy>>(
+                return await GetFromBestSourceAsync<List<Therapy>>(
                         "/Therapies/GetList?width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1851,8 +1621,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Therapy>>> GetListByDepartment(int departmentId, int width, int height, bool exactSize, bool refreshData,
@@ -1860,8 +1628,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Therapy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Therapy>>(
+                return await GetFromBestSourceAsync<List<Therapy>>(
                         "/Therapies/GetListByDepartment?departmentId=" + departmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1869,8 +1636,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Therapy>>> GetListByDepartmentSection(int sectionId, int width, int height, bool exactSize, bool refreshData,
@@ -1878,8 +1643,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Therapy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Therapy>>(
+                return await GetFromBestSourceAsync<List<Therapy>>(
                         "/Therapies/GetListByDepartmentSection?sectionId=" + sectionId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1887,8 +1651,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Therapy>>> GetListByDisease(int diseaseId, int width, int height, bool exactSize, bool refreshData,
@@ -1896,8 +1658,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Therapy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Therapy>>(
+                return await GetFromBestSourceAsync<List<Therapy>>(
                         "/Therapies/GetListByDisease?diseaseId=" + diseaseId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1905,8 +1666,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Therapy>>> GetListByEquipment(int equipmentId, int width, int height, bool exactSize, bool refreshData,
@@ -1914,8 +1673,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Therapy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Therapy>>(
+                return await GetFromBestSourceAsync<List<Therapy>>(
                         "/Therapies/GetListByEquipment?equipmentId=" + equipmentId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1923,8 +1681,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -1935,8 +1691,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Therapy>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Therapy>>(
+                return await GetFromBestSourceAsync<List<Therapy>>(
                         "/Therapies/GetListByThemeApp?appId=" + appId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromHours(12),
@@ -1944,8 +1699,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Image>>> GetImages(int therapyId, int width, int height, bool exactSize, bool refreshData,
@@ -1953,8 +1706,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Image>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Image>>(
+                return await GetFromBestSourceAsync<List<Image>>(
                         "/Therapies/GetImages?therapyId=" + therapyId + "&width=" + width + "&height=" + height + "&exactSize=" + exactSize,
                         refreshData,
                         TimeSpan.FromDays(2),
@@ -1962,8 +1714,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 
@@ -1981,8 +1731,7 @@ namespace Bririvo.Data
 				Action onDownloadEnded = null,
 				DataQuery<List<EmployeeExamPrice>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<EmployeeExamPrice>>(
+                return await GetFromBestSourceAsync<List<EmployeeExamPrice>>(
                         "/Prices/GetListEmployeeExam",
                         refreshData,
                         TimeSpan.FromHours(1),
@@ -1990,8 +1739,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             /// <summary>
@@ -2002,8 +1749,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Price>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Price>>(
+                return await GetFromBestSourceAsync<List<Price>>(
                         "/Prices/GetListByDepartment?departmentId=" + departmentId,
                         refreshData,
                         TimeSpan.FromHours(1),
@@ -2011,8 +1757,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Price>>> GetListByDepartmentSection(int sectionId, bool refreshData,
@@ -2020,8 +1764,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Price>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Price>>(
+                return await GetFromBestSourceAsync<List<Price>>(
                         "/Prices/GetListByDepartmentSection?sectionId=" + sectionId,
                         refreshData,
                         TimeSpan.FromHours(1),
@@ -2029,8 +1772,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Price>>> GetListByEmployee(int employeeId, bool refreshData,
@@ -2038,8 +1779,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Price>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Price>>(
+                return await GetFromBestSourceAsync<List<Price>>(
                         "/Prices/GetListByEmployee?employeeId=" + employeeId,
                         refreshData,
                         TimeSpan.FromHours(1),
@@ -2047,8 +1787,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Price>>> GetListByOperation(int operationId, bool refreshData,
@@ -2056,8 +1794,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Price>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Price>>(
+                return await GetFromBestSourceAsync<List<Price>>(
                         "/Prices/GetListByOperation?operationId=" + operationId,
                         refreshData,
                         TimeSpan.FromHours(1),
@@ -2065,8 +1802,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Price>>> GetListByDiagnostic(int diagnosticId, bool refreshData,
@@ -2074,8 +1809,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Price>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Price>>(
+                return await GetFromBestSourceAsync<List<Price>>(
                         "/Prices/GetListByDiagnostic?diagnosticId=" + diagnosticId,
                         refreshData,
                         TimeSpan.FromHours(1),
@@ -2083,8 +1817,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
 
             public static async Task<DataContainer<List<Price>>> GetListByTherapy(int therapyId, bool refreshData,
@@ -2092,8 +1824,7 @@ namespace Bririvo.Data
                 Action onDownloadEnded = null,
                 DataQuery<List<Price>>.CacheRefreshedDelegate onCacheRefreshed = null)
             {
-                var result =
-                    await GetFromBestSourceAsync<List<Price>>(
+                return await GetFromBestSourceAsync<List<Price>>(
                         "/Prices/GetListByTherapy?therapyId=" + therapyId,
                         refreshData,
                         TimeSpan.FromHours(1),
@@ -2101,8 +1832,6 @@ namespace Bririvo.Data
                         onDownloadStarted,
                         onDownloadEnded,
                         onCacheRefreshed);
-
-                return result;
             }
         }
 

@@ -17,15 +17,15 @@ namespace Bririvo.Data
 		/// </summary>
 		public override async Task<DbCacheObject> SelectFromCacheAsync(string key)
 		{
-			var o = await App.Db.GetCacheObjectAsync(key);
-			if (o == null)
+			var cacheObject = await App.Db.GetCacheObjectAsync(key);
+			if (cacheObject == null)
 				return null;
 
 			return new DbCacheObject(key)
 			{
-				Data = o.Data,
-				CreationDate = o.CreationDate,
-				Hash = o.Hash
+				Data = cacheObject.Data,
+				CreationDate = cacheObject.CreationDate,
+				Hash = cacheObject.Hash
 			};
 		}
 

@@ -45,13 +45,13 @@ namespace Bririvo.Pages.Base
                 AbsoluteLayout.SetLayoutBounds(_messagePanel, new Rectangle(0, 0, 1, 18));
                 AbsoluteLayout.SetLayoutFlags(_messagePanel, AbsoluteLayoutFlags.WidthProportional);
 
-                var l = new AbsoluteLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
+                var layout = new AbsoluteLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
 
-                l.Children.Add(value);
+                layout.Children.Add(value);
                 // The panel is added after the content so it is drawn above it.
-                l.Children.Add(_messagePanel);
+                layout.Children.Add(_messagePanel);
 
-                base.Content = l;
+                base.Content = layout;
             }
         }
 
@@ -129,14 +129,14 @@ namespace Bririvo.Pages.Base
         {
             MessagePanel.Hide();
 
-            Data = await GetDataAsync(refresh, async (obj, isChanged) =>
+            Data = await GetDataAsync(refresh, async (data, isChanged) =>
             {
                 // The panel is hidden on the main thread because the cache callback can arrive
                 // from another thread.
                 Device.BeginInvokeOnMainThread(MessagePanel.Hide);
 
                 // The cached result replaces Data before the page is notified of the change.
-                Data = obj;
+                Data = data;
                 
                 // Подгружаем из кэша
                 if (isChanged)

@@ -199,9 +199,9 @@ namespace Bririvo.Pages.Base
 
             // The callback can fire later with updated cache contents. It replaces Data and
             // rebinds on the main thread, and rebinds the list only when isChanged is true.
-            this.Data = await this.GetDataAsync(this.ListView.IsRefreshing, async (obj, isChanged) =>
+            this.Data = await this.GetDataAsync(this.ListView.IsRefreshing, async (data, isChanged) =>
             {
-                this.Data = obj;
+                this.Data = data;
 
                 Device.BeginInvokeOnMainThread(() =>
                 {

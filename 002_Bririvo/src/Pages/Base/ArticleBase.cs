@@ -59,16 +59,16 @@ namespace Bririvo.Pages.Base
             // Кнопка обновить
             if (isRefreshButton)
             {
-                var t = new ToolbarItem();
-                t.Text = "Обновить";
-                t.Icon = "Icon_Refresh.png";
-                t.Command = new Command(async () =>
+                var refreshItem = new ToolbarItem();
+                refreshItem.Text = "Обновить";
+                refreshItem.Icon = "Icon_Refresh.png";
+                refreshItem.Command = new Command(async () =>
                 {
                     // true forces a reload even when cached data exists.
                     await LoadDataAsync(true);
                 });
 
-                ToolbarItems.Add(t);
+                ToolbarItems.Add(refreshItem);
             }
         }
 

@@ -175,15 +175,15 @@ namespace Bririvo.Pages.Base
                 };
                 position.SetBinding(Label.TextProperty, new Binding(nameof(Employee.FullPositionWithTitle)));
 
-                var grid = new ContentView();
+                var schedules = new ContentView();
                 // Binding to "." passes the whole Employee to the converter, which builds a new
                 // view each time the cell's context changes.
-                grid.SetBinding(ContentView.ContentProperty, new Binding(".", converter: new SchedulesConverter(page)));
+                schedules.SetBinding(ContentView.ContentProperty, new Binding(".", converter: new SchedulesConverter(page)));
 
                 var prices = new ContentView();
                 prices.SetBinding(ContentView.ContentProperty, new Binding(".", converter: new PricesConverter(page)));
 
-                var content = new ContentView
+                View = new ContentView
                 {
                     Padding = new Thickness(Styles.Padding / 2, Styles.Padding / 2, Styles.Padding / 2, 0),
                     Content = new Frame
@@ -215,15 +215,13 @@ namespace Bririvo.Pages.Base
                                             }
                                         },
                                         prices,
-                                        grid,
+                                        schedules,
                                     }
                                 }
                             }
                         }
                     }
                 };
-
-                View = content;
             }
 
             /// <summary>
@@ -328,13 +326,13 @@ namespace Bririvo.Pages.Base
                     // and the day count.
                     var schedules = _page.Schedules.Data.Where(o => o.EmployeeId == _employee.Id && o.IsAvailable).ToList();
 
-                    var nearestDate = schedules.OrderBy(o => o.From).FirstOrDefault();
+                    var nearestSchedule = schedules.OrderBy(o => o.From).FirstOrDefault();
 
                     // Days are counted by calendar date, so three slots on one day and one on the
                     // next give 2.
                     var countDays = schedules.Select(o => o.From.Date).Distinct().Count();
 
-                    if (nearestDate != null)
+                    if (nearestSchedule != null)
                     {
                         _nearestLabel.FormattedText = new FormattedString
                         {
@@ -342,7 +340,7 @@ namespace Bririvo.Pages.Base
                             new Span { Text = "Ближайший приём -\n" },
                             new Span
                             {
-                                Text = nearestDate.From.GetPrettyDateDifference(true) ?? $"{nearestDate.From:dd MMMM в HH:mm}",
+                                Text = nearestSchedule.From.GetPrettyDateDifference(true) ?? $"{nearestSchedule.From:dd MMMM в HH:mm}",
                                 FontSize = 20,
                                 FontAttributes = FontAttributes.Bold
                             }

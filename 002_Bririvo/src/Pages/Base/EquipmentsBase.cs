@@ -64,14 +64,13 @@ namespace Bririvo.Pages.Base
                 };
                 label.SetBinding(Label.TextProperty, nameof(Equipment.Name));
 
-                var grid = new StackLayout()
+                View = new StackLayout()
                 {
                     Padding = Styles.Padding,
                     Spacing = Styles.Spacing,
                     Orientation = StackOrientation.Horizontal,
                     Children = { image, label }
                 };
-                View = grid;
             }
         }
     }

@@ -19,7 +19,7 @@ namespace Bririvo.Controls
 		/// </summary>
 		public ConsultationButton(bool updateOnInit = true)
 		{
-			Padding = new Thickness(20, 10);
+			Padding = new Thickness(Styles.Padding, Styles.Padding / 2);
 			_button = new Button()
 			{
 				Style = Styles.GetStyle(Styles.Name.ButtonPrimary)

@@ -33,8 +33,8 @@ namespace Bririvo.Controls
 			}
 
 			var layout = new StackLayout {
-				Padding = 20,
-				Spacing = 20,
+				Padding = Styles.Padding,
+				Spacing = Styles.Spacing,
 				VerticalOptions = LayoutOptions.Center
 			};
 

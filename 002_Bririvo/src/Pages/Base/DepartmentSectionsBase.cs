@@ -87,7 +87,7 @@ namespace Bririvo.Pages.Base
                 _nameLabel = new Label();
                 _nameLabel.SetBinding(Label.TextProperty, "Name");
 
-                var cv = new ContentView { Padding = 20 };
+                var cv = new ContentView { Padding = Styles.Padding };
                 cv.Content = _nameLabel;
                 View = cv;
             }

@@ -112,7 +112,7 @@ namespace Bririvo.Controls
 				}					
 			};
 			// Null when no slot qualifies, in which case the label asks the user to call.
-			DateTime? nearestSchedule = _nearestEmployeeSchedule?.From ?? _nearestDiagnosticSchedule?.From;
+			DateTime? nearestDate = _nearestEmployeeSchedule?.From ?? _nearestDiagnosticSchedule?.From;
 			// The content is built on the main thread because this method continues after awaits.
 			Device.BeginInvokeOnMainThread(() =>
 			{
@@ -126,7 +126,7 @@ namespace Bririvo.Controls
 						},
 						new Label()
 						{
-							Text = nearestSchedule == null ? "уточняйте по телефону" : DateHelpers.GetPrettyDateDifference((DateTime)nearestSchedule, true) ?? ((DateTime)(nearestSchedule)).ToString("dd MMMM в HH:mm"),
+							Text = nearestDate == null ? "уточняйте по телефону" : DateHelpers.GetPrettyDateDifference((DateTime)nearestDate, true) ?? ((DateTime)nearestDate).ToString("dd MMMM в HH:mm"),
 							FontSize = 24
 						},
 						button

@@ -55,7 +55,7 @@ namespace Bririvo.Controls
                 // "D" is the long date pattern of the current thread culture, not the culture
                 // argument; a null date gives no text, and a non-DateTime value throws on the
                 // cast.
-                return value == null ? null : ((DateTime?)value).Value.ToString("D");
+                return value == null ? null : ((DateTime)value).ToString("D");
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

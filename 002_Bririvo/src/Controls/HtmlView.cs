@@ -29,7 +29,7 @@ namespace Bririvo.Controls
 
 			// The image is downloaded into the FFImageLoading disk cache first, so the page can
 			// point at the local file instead of the network.
-			var imagePath = ImageService.Instance
+			var imageTask = ImageService.Instance
 				.LoadUrl(imageUrl)
 				.Success(async () => {
 					// The cache key is the MD5 of the URL, matching how the disk cache names its
@@ -44,7 +44,7 @@ namespace Bririvo.Controls
 			// If preloading throws synchronously or the download fails, the page falls back to the
 			// remote image URL.
 			try {
-				imagePath.Preload();
+				imageTask.Preload();
 			} catch (Exception) {
 				SetHtml(title, subtitle, body, imageUrl, removeLinks);
 			}

@@ -72,9 +72,9 @@ namespace Bririvo.Controls
             }
         }
 
-        private double Clamp(double self, double min, double max)
+        private double Clamp(double value, double min, double max)
         {
-            return Math.Min(max, Math.Max(self, min));
+            return Math.Min(max, Math.Max(value, min));
         }
     }
 }

@@ -12,19 +12,19 @@ namespace Bririvo.Controls
         {
             Scrolled += (sender, e) =>
             {
-                if (Device.RuntimePlatform == Device.iOS && e.ScrollY == 0 && _y > 15)
+                if (Device.RuntimePlatform == Device.iOS && e.ScrollY == 0 && _lastScrollY > 15)
                 {
                     // Restores the last non-zero position without animation; returning keeps this
                     // 0 from overwriting the stored position.
-                    ScrollToAsync(0, _y, false);
+                    ScrollToAsync(0, _lastScrollY, false);
                     return;
                 }
 
                 if (ScrollY != 0)
-                    _y = ScrollY;
+                    _lastScrollY = ScrollY;
             };
         }
 
-        double _y;
+        double _lastScrollY;
     }
 }

@@ -52,7 +52,7 @@ namespace Bririvo.Pages
 
 				for (int i = 0; i < items.Count; i++)
 				{
-					var item1 = items[i];
+					var result = items[i];
 
 					grid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
 
@@ -65,19 +65,19 @@ namespace Bririvo.Pages
 						// Decimal separator is switched from "." to "," before parsing; "null" is
 						// a placeholder that never parses. The parse results only choose between
 						// the "from" and "up to" wordings.
-						bool minIsDecimal = decimal.TryParse(item1.NormMin != null ? item1.NormMin.Replace(".", ",") : "null", out var minValue);
-						bool maxIsDecimal = decimal.TryParse(item1.NormMax != null ? item1.NormMax.Replace(".", ",") : "null", out var maxValue);
+						bool minIsDecimal = decimal.TryParse(result.NormMin != null ? result.NormMin.Replace(".", ",") : "null", out var minValue);
+						bool maxIsDecimal = decimal.TryParse(result.NormMax != null ? result.NormMax.Replace(".", ",") : "null", out var maxValue);
 
 						// Both bounds give a range such as "3.5-5.1"; a lone numeric bound takes
 						// "от" or "до"; a lone non-numeric bound is shown as it is.
-						if (item1.NormMin != null && item1.NormMax != null)
-							norms = item1.NormMin + "-" + item1.NormMax;
-						else if (item1.NormMin != null && minIsDecimal)
-							norms = "от " + item1.NormMin;
-						else if (item1.NormMax != null && maxIsDecimal)
-							norms = "до " + item1.NormMax;
+						if (result.NormMin != null && result.NormMax != null)
+							norms = result.NormMin + "-" + result.NormMax;
+						else if (result.NormMin != null && minIsDecimal)
+							norms = "от " + result.NormMin;
+						else if (result.NormMax != null && maxIsDecimal)
+							norms = "до " + result.NormMax;
 						else 
-							norms = item1.NormMin ?? item1.NormMax;
+							norms = result.NormMin ?? result.NormMax;
 					}
 
 					grid.Children.Add(new StackLayout()
@@ -85,7 +85,7 @@ namespace Bririvo.Pages
 						Spacing = 2,
 						Children =
 						{
-							new Label() { Text = item1.Name },
+							new Label() { Text = result.Name },
 							new Label() { Style = Styles.GetStyle(Styles.Name.LabelMicroGray), Text = "Норма: " + norms, IsVisible = norms != null }
 						}
 					}, 0, i);
@@ -94,17 +94,17 @@ namespace Bririvo.Pages
 
 					// Pathology index above 1 means high and below -1 means low; values from -1 to
 					// 1 count as normal. For example, 1.2 shows an up arrow and red text.
-					bool isPatologic = item1.PathologyIndex > decimal.One || item1.PathologyIndex < decimal.MinusOne;
+					bool isPatologic = result.PathologyIndex > decimal.One || result.PathologyIndex < decimal.MinusOne;
 
 					// The plain bold value is used only when the result is neither abnormal nor
 					// has a unit.
-					if (isPatologic || item1.Unit != null)
+					if (isPatologic || result.Unit != null)
 					{
 						var valueContainer = new StackLayout() { Spacing = 5, Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.FillAndExpand };
 
 						valueContainer.Children.Add(new Image()
 						{
-							Source = ImageSource.FromFile(item1.PathologyIndex > decimal.One ? "Patient_LabArrowUp.png" : item1.PathologyIndex < decimal.MinusOne ? "Patient_LabArrowDown.png" : null),
+							Source = ImageSource.FromFile(result.PathologyIndex > decimal.One ? "Patient_LabArrowUp.png" : result.PathologyIndex < decimal.MinusOne ? "Patient_LabArrowDown.png" : null),
 							Aspect = Aspect.AspectFit,
 							HorizontalOptions = LayoutOptions.Start,
 							VerticalOptions = LayoutOptions.Center,
@@ -113,17 +113,17 @@ namespace Bririvo.Pages
 
 						valueContainer.Children.Add(new Label()
 						{
-							Text = item1.Value,
+							Text = result.Value,
 							TextColor = isPatologic ? Styles.Colors.TextError : Color.Black,
 							FontAttributes = FontAttributes.Bold,
 							VerticalOptions = LayoutOptions.Center
 						});
 						container.Children.Add(valueContainer);
 
-						container.Children.Add(new Label() { Style = Styles.GetStyle(Styles.Name.LabelMicro), Text = item1.Unit });
+						container.Children.Add(new Label() { Style = Styles.GetStyle(Styles.Name.LabelMicro), Text = result.Unit });
 					}
 					else
-						container.Children.Add(new Label() { Text = item1.Value, TextColor = Color.Black, FontAttributes = FontAttributes.Bold });
+						container.Children.Add(new Label() { Text = result.Value, TextColor = Color.Black, FontAttributes = FontAttributes.Bold });
 
 					grid.Children.Add(container, 1, i);
 				}

@@ -583,9 +583,9 @@ namespace Bririvo.Pages
                 };
                 // The bank form finishes by redirecting to this address. Every other navigation
                 // inside the form is ignored.
-                webView.Navigated += async (sender1, e1) =>
+                webView.Navigated += async (sender, e) =>
                 {
-                    if (e1.Url.StartsWith(Repository.Acquiring.COMPLETE_ORDER_URL, StringComparison.OrdinalIgnoreCase))
+                    if (e.Url.StartsWith(Repository.Acquiring.COMPLETE_ORDER_URL, StringComparison.OrdinalIgnoreCase))
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -598,7 +598,7 @@ namespace Bririvo.Pages
                         // through to the generic status error below.
                         try
                         {
-                            var queryStrings = HttpUtility.ParseQueryString(new Uri(e1.Url).Query);
+                            var queryStrings = HttpUtility.ParseQueryString(new Uri(e.Url).Query);
                             var orderId = Guid.Parse(queryStrings.Get("orderId"));
 
                             var result = await Repository.Acquiring.GetOrderState(orderId);

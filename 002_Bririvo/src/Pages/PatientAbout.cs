@@ -23,11 +23,11 @@ namespace Bririvo.Pages
 			
 			Content = new ScrollView
 			{
-				Padding = 20,
+				Padding = Styles.Padding,
 
 				Content = new StackLayout
 				{
-					Spacing = 20,
+					Spacing = Styles.Spacing,
 
 					Children =
 					{

@@ -65,13 +65,11 @@ namespace Bririvo.Pages
 				_dateLabel = new Label() { Style = Styles.GetStyle(Styles.Name.LabelMicroGray) };
 				_dateLabel.SetBinding(Label.TextProperty, new Binding("Date", BindingMode.Default, new DateConverter()));
 
-				var layout = new StackLayout()
+				View = new StackLayout()
 				{
 					Padding = Styles.Padding,
 					Children = { _objectLabel, _statusLabel, _dateLabel },
 				};
-
-				View = layout;
 			}
 
 			/// <summary>

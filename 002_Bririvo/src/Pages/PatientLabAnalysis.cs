@@ -68,13 +68,11 @@ namespace Bririvo.Pages
 				_dateLabel = new Label() { Style = Styles.GetStyle(Styles.Name.LabelMicroGray) };
 				_dateLabel.SetBinding(Label.TextProperty, new Binding("Date", BindingMode.Default, new DateConverter()));
 
-				var layout = new StackLayout()
+				View = new StackLayout()
 				{
 					Padding = Styles.Padding,
 					Children = { _nameLabel, _dateLabel },
 				};
-
-				View = layout;
 			}
 
 			/// <summary>

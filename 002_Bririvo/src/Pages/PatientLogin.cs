@@ -465,7 +465,7 @@ namespace Bririvo.Pages
             };
 
             // Содержимое страницы.
-            ScrollView scrollView = new ScrollView()
+            Content = new ScrollView()
             {
                 Padding = Styles.Padding,
                 Content = new StackLayout()
@@ -523,8 +523,6 @@ namespace Bririvo.Pages
                     }
                 }
             };
-
-            Content = scrollView;
 
             // Проверяем наличие доступной аутентификации по биометрии (Touch ID или Face ID).
             Plugin.Fingerprint.CrossFingerprint.Current.GetAuthenticationTypeAsync().ContinueWith(async (task) =>

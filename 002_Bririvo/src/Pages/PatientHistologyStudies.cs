@@ -80,7 +80,7 @@ namespace Bririvo.Pages
 			{
 				public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 				{
-					if ((DateTime?)value != null)
+					if (value != null)
 						return null;
 					else
 						return "Исследование запущено в работу и выполняется в настоящее время.";

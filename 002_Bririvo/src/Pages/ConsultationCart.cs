@@ -105,7 +105,7 @@ namespace Bririvo.Pages
 
             ListView.Footer = _nextContainer = new ContentView()
             {
-                Padding = 20,
+                Padding = Styles.Padding,
                 IsVisible = false,
                 Content = _nextButton,
             };

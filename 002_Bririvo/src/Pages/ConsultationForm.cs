@@ -286,8 +286,8 @@ namespace Bririvo.Pages
             };
             Content = new StackLayout
             {
-                Padding = 20,
-                Spacing = 20,
+                Padding = Styles.Padding,
+                Spacing = Styles.Spacing,
                 Children =
                 {
                     new Label { Text = Result.Message },
@@ -313,8 +313,8 @@ namespace Bririvo.Pages
             };
             Content = new StackLayout
             {
-                Padding = 20,
-                Spacing = 20,
+                Padding = Styles.Padding,
+                Spacing = Styles.Spacing,
                 Children =
                 {
                     errorLabel,

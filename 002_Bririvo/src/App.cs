@@ -262,7 +262,7 @@ namespace Bririvo
             // whole menu. The counter is never reset, so every tap after the seventh triggers
             // another full reload. The reload goes through TryInitAsync, so a failure shows the
             // error page.
-            async void closeTapGestureRecognizerTapped(object sender, EventArgs e)
+            async void logoTapped(object sender, EventArgs e)
             {
                 logoTapCount++;
                 if (logoTapCount >= 7)
@@ -271,7 +271,7 @@ namespace Bririvo
                     await TryInitAsync();
                 }
             }
-            logoTap.Tapped += closeTapGestureRecognizerTapped;
+            logoTap.Tapped += logoTapped;
             menuHeader.GestureRecognizers.Add(logoTap);
 
             if (settings.Data.MenuHeaderImageUrl != null)

@@ -56,15 +56,15 @@ namespace Bririvo.Pages
         /// </summary>
         protected override MenuList GetMenu(Page page)
         {
-            var m = new MenuList(page);
+            var menu = new MenuList(page);
 
             // Captured by every GetPage lambda, so the pages they open use the therapy as it was
             // when the menu was built, even if Data is replaced later.
-            var t = Data.Data;
+            var therapy = Data.Data;
 
-            if (t.ImageCount > 0)
+            if (therapy.ImageCount > 0)
             {
-                m.Items.Add(new MenuList.MenuItem
+                menu.Items.Add(new MenuList.MenuItem
                 {
                     Text = "Фотогалерея",
                     GetPage = () =>
@@ -73,46 +73,46 @@ namespace Bririvo.Pages
                         // through; no download callbacks are given.
                         return new ImageGallery((width, height, exactSize, refresh) =>
                         {
-                            return Repository.Therapies.GetImages(t.Id, width, height, exactSize, refresh, null, null, null);
+                            return Repository.Therapies.GetImages(therapy.Id, width, height, exactSize, refresh, null, null, null);
                         });
                     }
                 });
             }
 
-            if (t.EquipmentCount > 0)
+            if (therapy.EquipmentCount > 0)
             {
-                m.Items.Add(new MenuList.MenuItem
+                menu.Items.Add(new MenuList.MenuItem
                 {
                     Text = "Используемое оборудование и технологии",
-                    GetPage = () => new EquipmentsByTherapy(t.Id)
+                    GetPage = () => new EquipmentsByTherapy(therapy.Id)
                 });
             }
 
-            if (t.DiseaseCount > 0)
+            if (therapy.DiseaseCount > 0)
             {
-                m.Items.Add(new MenuList.MenuItem
+                menu.Items.Add(new MenuList.MenuItem
                 {
                     Text = "Используется при заболеваниях",
-                    GetPage = () => new DiseasesByTherapy(t.Id)
+                    GetPage = () => new DiseasesByTherapy(therapy.Id)
                 });
             }
 
-            if (t.PriceCount > 0)
+            if (therapy.PriceCount > 0)
             {
-                m.Items.Add(new MenuList.MenuItem
+                menu.Items.Add(new MenuList.MenuItem
                 {
                     Text = "Стоимость услуг",
-                    GetPage = () => new PricesByTherapy(t.Id)
+                    GetPage = () => new PricesByTherapy(therapy.Id)
                 });
             }
 
-            m.Items.Add(new MenuList.MenuItem
+            menu.Items.Add(new MenuList.MenuItem
             {
                 Text = "Об отделении",
-                GetPage = () => new DepartmentDetails(t.DepartmentId)
+                GetPage = () => new DepartmentDetails(therapy.DepartmentId)
             });
 
-            return m;
+            return menu;
         }
 
         #endregion Overrides

@@ -26,21 +26,21 @@ namespace Bririvo.Pages
 				Type = Xamarin.Forms.Maps.PinType.Place
 			});
 
-			var callButton = new Button{
+			var callCenterButton = new Button{
 				Text = "(000) 000-00-01",
 				Style = Styles.GetStyle(Styles.Name.ButtonPrimary)
 			};
 			// The dialled number is written separately from the button text, so the two must be
 			// kept in step by hand.
-			callButton.Clicked += (sender, e) => Device.OpenUri(new Uri("tel:+70000000001"));
+			callCenterButton.Clicked += (sender, e) => Device.OpenUri(new Uri("tel:+70000000001"));
 
-			var callButton2 = new Button{
+			var emergencyButton = new Button{
 				Text = "(000) 000-00-02",
 				Style = Styles.GetStyle(Styles.Name.ButtonPrimary)
 			};
 			// The emergency button dials its own number independently of the text it shows, so
 			// both change together.
-			callButton2.Clicked += (sender, e) => Device.OpenUri(new Uri("tel:+70000000002"));
+			emergencyButton.Clicked += (sender, e) => Device.OpenUri(new Uri("tel:+70000000002"));
 
 			// The two columns share the width equally. Row 0 holds the captions and row 1 the
 			// buttons, with the call centre on the left and emergency on the right.
@@ -68,7 +68,7 @@ namespace Bririvo.Pages
 							HorizontalTextAlignment = TextAlignment.Center
 						}, 0,0
 					},
-					{ callButton, 0, 1 },
+					{ callCenterButton, 0, 1 },
 					{
 						new Label {
 							FormattedText = new FormattedString {
@@ -82,7 +82,7 @@ namespace Bririvo.Pages
 						},
 						1, 0
 					},
-					{ callButton2, 1, 1 }
+					{ emergencyButton, 1, 1 }
 				}
 			};
 

@@ -53,11 +53,11 @@ namespace Bririvo.Pages
             // A department counts as a parent when any department in the same list names its Id as
             // ParentId. Example: ids 1, 2, 3 with 2 and 3 having ParentId 1 give one group keyed 1
             // and items 2 and 3.
-            foreach (Department o in list.Data.Where(o => list.Data.Select(o1 => o1.ParentId).Contains(o.Id)))
+            foreach (Department parent in list.Data.Where(o => list.Data.Select(o1 => o1.ParentId).Contains(o.Id)))
             {
                 // Add throws on a repeated key, so this relies on department Ids being unique
                 // within the list.
-                _groups.Add(o.Id, o);
+                _groups.Add(parent.Id, parent);
             }
 
             // The returned list keeps the source and date of the repository result so cache state

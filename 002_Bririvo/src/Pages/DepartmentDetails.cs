@@ -22,7 +22,7 @@ namespace Bririvo.Pages
 			// With no phones the method returns null, so no footer is shown. Phones is read
 			// without a null check.
 			if(!Data.Data.Phones.Any()) return null;
-			var stack = new StackLayout {
+			return new StackLayout {
 				Padding = Styles.Padding,
 				Spacing = Styles.Spacing,
 				Children = {
@@ -33,7 +33,6 @@ namespace Bririvo.Pages
 					new DepartmentPhonesGrid(Data.Data.Phones)
 				}
 			};
-			return stack;
 		}
 
 		protected override string GetTitle() => Data.Data.Name;

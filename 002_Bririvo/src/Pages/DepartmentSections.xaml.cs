@@ -26,14 +26,12 @@ namespace Bririvo.Pages
 
         protected override async Task<DataContainer<List<DepartmentSection>>> GetDataAsync(bool refresh, DataQuery<List<DepartmentSection>>.CacheRefreshedDelegate onCacheRefreshed)
         {
-            var list = await Bririvo.Data.Repository.Departments.GetSections(
+            return await Bririvo.Data.Repository.Departments.GetSections(
                 departmentId: _departmentId,
                 refreshData: refresh,
                 onDownloadStarted: () => DownloadStarted(),
                 onDownloadEnded: () => DownloadEnded(),
                 onCacheRefreshed: onCacheRefreshed);
-
-            return list;
         }
 
         #endregion

@@ -55,7 +55,7 @@ namespace Bririvo.Pages
 						TextColor = Styles.Colors.MenuGroupHeaderText,
 					};
 					label.SetBinding(Label.TextProperty, "Text");
-					var cell = new ViewCell
+					return new ViewCell
 					{
 						View = new ContentView
 						{
@@ -64,7 +64,6 @@ namespace Bririvo.Pages
 							Content = label
 						}
 					};
-					return cell;
 				}),
 				ItemsSource = _menuItems
 			};

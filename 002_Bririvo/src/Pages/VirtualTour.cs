@@ -32,15 +32,13 @@ namespace Bririvo.Pages
                 url += $"?startScene={key}";
             }
 
-            var w = new WebView
+            Content = new WebView
             {
                 Source = new UrlWebViewSource
                 {
                     Url = url
                 }
             };
-
-            Content = w;
         }
     }
 }

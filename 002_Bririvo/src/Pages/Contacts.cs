@@ -39,7 +39,7 @@ namespace Bririvo.Pages
 				Style = Styles.GetStyle(Styles.Name.ButtonPrimary)
 			};
 			// The emergency button dials its own number independently of the text it shows, so
-			// both change together.
+			// the two must be kept in step by hand.
 			emergencyButton.Clicked += (sender, e) => Device.OpenUri(new Uri("tel:+70000000002"));
 
 			// The two columns share the width equally. Row 0 holds the captions and row 1 the
